@@ -1,5 +1,4 @@
 using Vector.COMdbLib;
-using Vector.CANalyzer.ConfiguredObjects.Utilities;
 
 namespace Vector.CANalyzer.ConfiguredObjects
 {

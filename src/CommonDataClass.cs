@@ -776,7 +776,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 
             // For FlexRay frames the id is replaced by the packed slot, cycle and channel value
             // from FrFrameId.
-            if (mBusType == BusType.BusType_FlexRay)
+            if (mBusType == BusType.FlexRay)
             {
                 COMDB.IFlexRayFrame fr;
                 if ( null != ( fr = frameOrPDU as COMDB.IFlexRayFrame ) )
@@ -793,7 +793,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             var dbNetwork = frameOrPDU.DBNetwork;
             mDBName = DatabaseHelpers.DBLibManager(context).GetNetworkName(dbNetwork);
             // On GMLAN CAN networks the sender is left alone unless a node name is already set.
-            if (mBusType != BusType.BusType_CAN || !GMLan.IsGMLan(dbNetwork) || !string.IsNullOrEmpty(mNodeName))
+            if (mBusType != BusType.CAN || !GMLan.IsGMLan(dbNetwork) || !string.IsNullOrEmpty(mNodeName))
             {
                 switch (frameOrPDU.TxNodes.Count)
                 {

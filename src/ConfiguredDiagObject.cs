@@ -318,14 +318,14 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			{
 				return false;
 			}
-			string nameForDisplay = this.DoGetNameForDisplay(NameDisplayType.MoreObjectInfo, NameQualificationPosition.Before, QualifiersForNameDisplay.Nothing);
-			return nameForDisplay == configuredDiagObject.DoGetNameForDisplay(NameDisplayType.MoreObjectInfo, NameQualificationPosition.Before, QualifiersForNameDisplay.Nothing);
+			string nameForDisplay = this.DoGetNameForDisplay(NameDisplayType.MoreObjectInfo, NameQualificationPosition.Before, QualifiersForNameDisplay.None);
+			return nameForDisplay == configuredDiagObject.DoGetNameForDisplay(NameDisplayType.MoreObjectInfo, NameQualificationPosition.Before, QualifiersForNameDisplay.None);
 		}
 
 		public override int GetHashCode()
 		{
 			// This throws if mEcu is null.
-			return this.Type.GetHashCode() ^ this.mEcu.GetHashCode() ^ this.DoGetNameForDisplay(NameDisplayType.MoreObjectInfo, NameQualificationPosition.Before, QualifiersForNameDisplay.Nothing).GetHashCode();
+			return this.Type.GetHashCode() ^ this.mEcu.GetHashCode() ^ this.DoGetNameForDisplay(NameDisplayType.MoreObjectInfo, NameQualificationPosition.Before, QualifiersForNameDisplay.None).GetHashCode();
 		}
 
 		public override string GetItemTypeName()
@@ -390,7 +390,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 		protected override string DoGetNameForDisplay(NameDisplayType displayType, NameQualificationPosition qualificationPos, QualifiersForNameDisplay qualifiers)
 		{
 			string text = "";
-			QualifiersForNameDisplay qualifiersForNameDisplay = QualifiersForNameDisplay.Nothing;
+			QualifiersForNameDisplay qualifiersForNameDisplay = QualifiersForNameDisplay.None;
 			switch (displayType)
 			{
 			case NameDisplayType.Custom:

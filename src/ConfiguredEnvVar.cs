@@ -24,13 +24,13 @@ namespace Vector.CANalyzer.ConfiguredObjects
             mDBName = dbName;
             // A name that no longer resolves in the database marks the object Deleted from the
             // start.
-            this.CurrentState = (EnvVar == null) ? DBChangeResult.Deleted : DBChangeResult.Unchanged;
+            this.CurrentState = (EnvVar == null) ? DBChangeResult.NotFound : DBChangeResult.NoChange;
         }
 
         public ConfiguredEnvVar(String persistentString)
         {
             FillDataFromPersistentString(persistentString);
-            this.CurrentState = (EnvVar == null) ? DBChangeResult.Deleted : DBChangeResult.Unchanged;
+            this.CurrentState = (EnvVar == null) ? DBChangeResult.NotFound : DBChangeResult.NoChange;
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             base(info, context)
         {
             FillDataFromPersistentString(info.GetString(ConfiguredObjectBase.PERSISTENCY_KEY));
-            this.CurrentState = (EnvVar == null) ? DBChangeResult.Deleted : DBChangeResult.Unchanged;
+            this.CurrentState = (EnvVar == null) ? DBChangeResult.NotFound : DBChangeResult.NoChange;
         }
 
         #endregion
@@ -63,7 +63,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             // On a plain context switch the state is re-derived because the new context may lack
             // the variable; at init the constructor has already set it.
             if (init == false)
-                this.CurrentState = (EnvVar == null) ? DBChangeResult.Deleted : DBChangeResult.Unchanged;
+                this.CurrentState = (EnvVar == null) ? DBChangeResult.NotFound : DBChangeResult.NoChange;
         }
         #endregion
 
@@ -283,7 +283,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 
                         // Front qualification gives "qualifiers + separator + name"; otherwise the
                         // name comes first, then BEFORE_RIGHT_QUAL and the qualifiers.
-                        if (qualification == NameQualificationPosition.Front)
+                        if (qualification == NameQualificationPosition.Before)
                         {
                             if(!String.IsNullOrEmpty(result))
                                 result += DEFAULT_QUAL;                            
@@ -321,12 +321,12 @@ namespace Vector.CANalyzer.ConfiguredObjects
             {
                 mName = name;
                 if (EnvVar == null)
-                    CurrentState = DBChangeResult.Deleted;
+                    CurrentState = DBChangeResult.NotFound;
                 else
-                    CurrentState = DBChangeResult.Unchanged;
+                    CurrentState = DBChangeResult.NoChange;
                 // A rename that still resolves is reported as Changed so listeners refresh, while
                 // CurrentState itself stays Unchanged.
-                DBChangeResult sendState = (CurrentState == DBChangeResult.Unchanged) ? DBChangeResult.Changed : CurrentState;
+                DBChangeResult sendState = (CurrentState == DBChangeResult.NoChange) ? DBChangeResult.Changed : CurrentState;
                 FireValueObjectChange(sendState);
             }
         }
@@ -350,7 +350,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                                     
             // The tooltip follows the global qualification position for environment variables; in
             // back position the prefix always follows the name, even with no node.
-            if (NameDisplaySettings.Instance.QualificationPosition[NameDisplayObjectType] == NameQualificationPosition.Front)
+            if (NameDisplaySettings.Instance.QualificationPosition[NameDisplayObjectType] == NameQualificationPosition.Before)
             {
                 firstLine += DEFAULT_QUAL;
                 firstLine += mName;
@@ -381,7 +381,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         {
             //the environment variables cannot be "changed",
             //they just get renamed...
-            DBChangeResult newState = (EnvVar == null) ? DBChangeResult.Deleted : DBChangeResult.Unchanged;
+            DBChangeResult newState = (EnvVar == null) ? DBChangeResult.NotFound : DBChangeResult.NoChange;
             // Here a resolving variable reports Unchanged, not Changed, unlike SetObjectName.
             CurrentState = newState;
             FireValueObjectChange(newState);

@@ -15,7 +15,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
   /// </summary>
   [VersionableAttribute(1, 0, 0)]
   [Serializable]
-  internal class ConfiguredFrameOrPDU : ConfiguredObjectBase, IConfiguredFrameOrPDU, IDeserializationCallback
+  internal class ConfiguredFrameOrPDU : ConfiguredObjectBase, IConfiguredFrameOrPDU, IDeserializationCallback, IDatabaseChangePriorClient
   {
     #region Public members
 
@@ -174,7 +174,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 
       // The qualification side follows the global setting for this object type, not the argument
       // used for display names.
-      if (NameDisplaySettings.Instance.QualificationPosition[this.NameDisplayObjectType] == NameQualificationPosition.LeftSide)
+      if (NameDisplaySettings.Instance.QualificationPosition[this.NameDisplayObjectType] == NameQualificationPosition.Before)
       {
         if (networkPart.Length > 0)
         {
@@ -306,7 +306,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 
       if (displayType != NameDisplayType.Auto)
       {
-        if (qualificationPos == NameQualificationPosition.LeftSide)
+        if (qualificationPos == NameQualificationPosition.Before)
         {
           name = qualificationPart;
 
@@ -414,7 +414,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
           qualificationPart += this.mFrameData.mNodeName;
         }
 
-        if (qualificationPos == NameQualificationPosition.LeftSide)
+        if (qualificationPos == NameQualificationPosition.Before)
         {
           name = qualificationPart;
 

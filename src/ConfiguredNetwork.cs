@@ -10,7 +10,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
   /// Configured network object
   /// </summary>
   [Serializable]
-  internal class ConfiguredNetwork : ConfiguredObjectBase, IConfiguredNetwork
+  internal class ConfiguredNetwork : ConfiguredObjectBase, IConfiguredNetwork, IDatabaseChangePriorClient
   {
     #region Public members
 

@@ -11,7 +11,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
   /// Configured DBC Node
   /// </summary>
   [Serializable]
-  internal class ConfiguredNode : ConfiguredObjectBase, IConfiguredNode, ISerializable, IDatabaseChangePriorClient
+  internal class ConfiguredNode : ConfiguredObjectBase, IConfiguredNode, ISerializable, IDatabaseChangePriorClient, IDeserializationCallback
   {
     #region Persistency
     public static readonly string PERSISTENCY_TAG = "DBNode";
@@ -100,7 +100,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
       // With the qualifier on the left, the tooltip is "network" + DEFAULT_QUAL + "node".
       // Otherwise it is "node" + BEFORE_RIGHT_QUAL + "network". With no network name, only the
       // node name is shown.
-      if (NameDisplaySettings.Instance.QualificationPosition[NameDisplayObjectType] == NameQualificationPosition.LeftOfName)
+      if (NameDisplaySettings.Instance.QualificationPosition[NameDisplayObjectType] == NameQualificationPosition.Before)
       {
         if (first.Length > 0)
           first += DEFAULT_QUAL;
@@ -217,7 +217,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         // A qualification position other than left or right yields an empty name.
         switch (qualificationPos)
         {
-          case NameQualificationPosition.LeftOfName:
+          case NameQualificationPosition.Before:
             {
               nodeName = qualification;
               if (nodeName.Length > 0)
@@ -225,7 +225,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
               nodeName += mNodeData.mNodeName;
               break;
             }
-          case NameQualificationPosition.RightOfName:
+          case NameQualificationPosition.After:
             {
               nodeName = mNodeData.mNodeName;
               if (qualification.Length > 0)
@@ -244,7 +244,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         // qualification, so only the plain name is shown.
         switch (qualificationPos)
         {
-          case NameQualificationPosition.LeftOfName:
+          case NameQualificationPosition.Before:
             {
               nodeName = qualification;
               if (nodeName.Length > 0)
@@ -252,7 +252,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
               nodeName += GetObjectName();
               break;
             }
-          case NameQualificationPosition.RightOfName:
+          case NameQualificationPosition.After:
             {
               nodeName = GetObjectName();
               if (qualification.Length > 0)

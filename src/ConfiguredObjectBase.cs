@@ -460,7 +460,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         /// "Net::DB". If either side is empty, the parts are joined with no separator, so no stray
         /// "::" appears.
         /// </summary>
-        protected void AddQualifier(ref string combinedQualifier, string singleQualifier , QualifiersForNameDisplay shallAdd)
+        protected static void AddQualifier(ref string combinedQualifier, string singleQualifier , QualifiersForNameDisplay shallAdd)
         {
           if (shallAdd != QualifiersForNameDisplay.None)
           {

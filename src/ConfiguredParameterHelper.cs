@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Text;
 using Vector.CANalyzer.Serialization;
-using Vector.Diagnostics.SymbolAccess;
 using Vector.ParameterServer;
 using ParameterServer;
 using Vector.ParameterServer.SystemVariables;
 using Vector.CANalyzer.ConfiguredObjects.ValueObjects;
-using Vector.CANalyzer.ConfiguredObjects.Serialization;
 using Vector.CANalyzer.BasicTypes;
 using Vector.ParameterServer.Proxy;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using Vector.CANalyzer.Serialization;
-using Vector.Diagnostics.SymbolAccess;
 using Vector.ParameterServer;
-using Vector.CANalyzer.ConfiguredObjects.Serialization;
 using Vector.CANalyzer.ConfiguredObjects.ValueObjects;
 using System.Collections.Generic;
 using ParameterServer;

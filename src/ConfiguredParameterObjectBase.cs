@@ -4,8 +4,6 @@ using System.Collections.Generic;
 #region Additional usings for serialization
 using System.Runtime.Serialization;
 using Vector.CANalyzer.Serialization;
-using Vector.CANalyzer.ConfiguredObjects.Serialization;
-using Vector.Diagnostics.SymbolAccess;
 using Vector.ParameterServer;
 using Vector.ParameterServer.Proxy;
 using Vector.CANalyzer.ConfiguredObjects.ValueObjects;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using Vector.CANalyzer.Serialization;
-using Vector.CANalyzer.ConfiguredObjects.Serialization;
-using Vector.Diagnostics.SymbolAccess;
 using Vector.ParameterServer;
 using ParameterServer;
 using Vector.ParameterServer.SystemVariables;

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Vector.CANalyzer.Serialization;
-using Vector.Diagnostics.SymbolAccess;
 using Vector.ParameterServer;
 using Vector.ParameterServer.Proxy;
-using Vector.CANalyzer.ConfiguredObjects.Serialization;
 using Vector.CANalyzer.ConfiguredObjects.ValueObjects;
 
 namespace Vector.CANalyzer.ConfiguredObjects

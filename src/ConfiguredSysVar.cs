@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Vector.CANalyzer.ConfiguredObjects.Properties;
 using Vector.CANalyzer.ConfiguredObjects.ValueObjects;
 using Vector.CANalyzer.Serialization;
 using Vector.CANoe.SystemVariables;
@@ -91,7 +90,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			CurrentState	= DoCheckDBConnection();
 			// A change that still resolves is reported as Changed; otherwise the failing state is
 			// passed on.
-			var		changeResult = ( CurrentState == DBChangeResult.OK ) ? DBChangeResult.Changed : CurrentState;
+			var		changeResult = ( CurrentState == DBChangeResult.NoChange ) ? DBChangeResult.Changed : CurrentState;
 			FireValueObjectChange( changeResult );
 		}
 

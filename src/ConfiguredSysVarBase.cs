@@ -286,7 +286,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 							vnam2show += allNamespaces[ind];
 						}
 					}
-					if( qualification == NameQualificationPosition.Left )
+					if( qualification == NameQualificationPosition.Before )
 					{
 						if( !string.IsNullOrEmpty( vnam2show ) )
 						{
@@ -316,7 +316,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 				}
 				case NameDisplayType.MoreObjectInfo:
 				{
-					if( qualification == NameQualificationPosition.Left )
+					if( qualification == NameQualificationPosition.Before )
 					{
 						displayName	= cQualifierPrefix + DEFAULT_QUAL;
 						if( !string.IsNullOrEmpty( Namespace ) )
@@ -435,7 +435,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 				displayName = GetObjectName();
 			}
 
-			if( qualification == NameQualificationPosition.Left )
+			if( qualification == NameQualificationPosition.Before )
 			{
 				return displayName;
 			}

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Vector.CANalyzer.ConfiguredObjects.Properties;
 using Vector.CANalyzer.ConfiguredObjects.ValueObjects;
 using Vector.CANalyzer.Serialization;
 using Vector.CANoe.SystemVariables;
@@ -107,7 +106,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			// component.
 			mMemberPath = name;
 			CurrentState = DoCheckDBConnection();
-			var		changeResult = ( CurrentState == DBChangeResult.OK ) ? DBChangeResult.Changed : CurrentState;
+			var		changeResult = ( CurrentState == DBChangeResult.NoChange ) ? DBChangeResult.Changed : CurrentState;
 			FireValueObjectChange( changeResult );
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing.Design;
 using System.Runtime.Serialization;
-using Vector.CANalyzer.ConfiguredObjects.Properties;
 using Vector.CANalyzer.ConfiguredObjects.ValueObjects;
 using Vector.CANalyzer.Serialization;
 using Vector.CANoe.SystemVariables;
@@ -76,7 +75,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 		{
 			// A namespace exists only if the manager can still resolve the path; the result is
 			// either ObjectUnknown or OK.
-			DBChangeResult result = ( Namespace == null ) ? DBChangeResult.ObjectUnknown : DBChangeResult.OK;
+			DBChangeResult result = ( Namespace == null ) ? DBChangeResult.NotFound : DBChangeResult.NoChange;
 			return result;
 		}
 
@@ -141,8 +140,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
 				mPath = mPath.Substring( 0, sep + 2 ) + name;
 			}
 			// The same check as DoCheckDBConnection, repeated inline.
-			CurrentState		= ( Namespace == null ) ? DBChangeResult.ObjectUnknown : DBChangeResult.OK;
-			var		changeResult	= ( CurrentState == DBChangeResult.OK ) ? DBChangeResult.Changed : CurrentState;
+			CurrentState		= ( Namespace == null ) ? DBChangeResult.NotFound : DBChangeResult.NoChange;
+			var		changeResult	= ( CurrentState == DBChangeResult.NoChange ) ? DBChangeResult.Changed : CurrentState;
 			FireConfiguredObjectChange( changeResult );
 		}
 
@@ -275,7 +274,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 							vnam2show += allNamespaces[ind];
 						}
 					}
-					if( qualification == NameQualificationPosition.Left )
+					if( qualification == NameQualificationPosition.Before )
 					{
 						if( !string.IsNullOrEmpty( vnam2show ) )
 						{
@@ -298,7 +297,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 				}
 				case NameDisplayType.MoreObjectInfo:
 				{
-					if( qualification == NameQualificationPosition.Left )
+					if( qualification == NameQualificationPosition.Before )
 					{
 						displayName = ConfiguredSysVarBase.cQualifierPrefix + DEFAULT_QUAL;
 						displayName += mPath;
@@ -349,7 +348,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			}
 			string		displayName = Context.SVManager.GetUniqueNSName( mPath );
 
-			if( qualification == NameQualificationPosition.Left )
+			if( qualification == NameQualificationPosition.Before )
 			{
 				return displayName;
 			}

@@ -14,6 +14,11 @@ namespace Vector.CANalyzer.ConfiguredObjects
         public abstract IValueObject CreateValueObject();
         public abstract bool Equals(IConfiguredValueObject other);
 
+        public object GetPanelSymbolConfigurationObject()
+        {
+            return null;
+        }
+
         /// <summary>
         /// Backing delegate for ValueObjectChanged. It uses the same lock-free scheme as
         /// ConfiguredObjectChanged.

@@ -122,7 +122,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         /// </summary>
         private void InitDataFromPersistentString(string persistentString)
         {
-            Vector.CANalyzer.Serialization.PersistentDataRead persReader = new Vector.CANalyzer.Serialization.PersistentDataRead(persistentString);
+            PersistentDataRead persReader = new PersistentDataRead(persistentString);
             int objectVersion;
             persReader.BeginObject(PERSISTENCY_TAG, out objectVersion);
             persReader.GetPersValue(out mDescription);
@@ -160,7 +160,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             // contains separators; e.g. "a;b;c" gives 3.
             int valueCount = valueObjectPersistentString.Split(PersistentData.SEPARATOR).Count();
             
-            Vector.CANalyzer.Serialization.PersistentDataWrite persWriter = new Vector.CANalyzer.Serialization.PersistentDataWrite();
+            PersistentDataWrite persWriter = new PersistentDataWrite();
             persWriter.BeginObject(PERSISTENCY_TAG, PERSISTENCY_VERSION);
             persWriter.AddPersValue(mDescription);
             persWriter.AddPersValue(valueCount);

@@ -88,7 +88,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 
         private void FillDataFromPersistentString(string persistentString)
         {
-            Vector.CANalyzer.Serialization.PersistentDataRead persReader = new PersistentDataRead(persistentString);
+            PersistentDataRead persReader = new PersistentDataRead(persistentString);
             int objectVersion;
             persReader.BeginObject(PERSISTENCY_TAG, out objectVersion);
             string fullName;
@@ -99,7 +99,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 
         public override string GetPersistentString()
         {
-            Vector.CANalyzer.Serialization.PersistentDataWrite persWriter = new PersistentDataWrite();
+            PersistentDataWrite persWriter = new PersistentDataWrite();
             persWriter.BeginObject(PERSISTENCY_TAG, PERSISTENCY_VERSION);
             persWriter.AddPersValue(FullQualifiedName);
             persWriter.EndObject();

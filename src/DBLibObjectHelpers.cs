@@ -263,7 +263,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                     {
                         // The object was found by its ID instead of its name; channel and network
                         // are unchanged.
-                        qualificationDepthForChannelOrNetwork = ObjectQualifiers.NULLVALUE;
+                        qualificationDepthForChannelOrNetwork = ObjectQualifiers.None;
                     }
                     else if ((qualificationDepth & ObjectQualifiers.FrameOrPDUID) != 0)
                     // Previous search includes FrameOrPDUID - search with FrameOrPDUName instead
@@ -272,7 +272,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                                                                      frameData, out foundObject, searchFct, context);
                         if (foundObjects == 1)
                         {
-                            qualificationDepthForChannelOrNetwork = ObjectQualifiers.NULLVALUE;
+                            qualificationDepthForChannelOrNetwork = ObjectQualifiers.None;
                         }
                         else
                         {

@@ -71,7 +71,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                 if (parameterType == 0 && mConfiguredObject.IsPositiveResponse)
                 {
                     var responsePrms = sAccess.GetPrimitivesForParameter(mConfiguredObject.Service,
-                        (int)SymbolItemPrimitiveType.Response, mConfiguredObject.Parameter);
+                        (int)SymbolItemPrimitiveType.NegativeResponse, mConfiguredObject.Parameter);
                     
                     if (responsePrms != null && responsePrms.Length > 0)
                         parameterType = sAccess.GetParameterPhysType(mConfiguredObject.Service, responsePrms[0], mConfiguredObject.Parameter);

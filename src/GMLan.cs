@@ -1,7 +1,6 @@
 using System;
 using Vector.CANalyzer.DatabaseUtils;
 using Vector.COMdbLib;
-using Vector.CANalyzer.ConfiguredObjects.Utilities;
 
 namespace Vector.CANalyzer.ConfiguredObjects
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Vector.CANalyzer.DatabaseUtils;
 using Vector.COMdbLib;
-using Vector.CANalyzer.ConfiguredObjects.Utilities;
 using System.Runtime.CompilerServices;
 
 namespace Vector.CANalyzer.ConfiguredObjects

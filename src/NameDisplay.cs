@@ -297,7 +297,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         {
             // Invalid and None both mean there is no protocol, so only the bus name is shown, such
             // as "CAN" as opposed to "CAN/XYZ".
-            return (pt != ProtocolType.Invalid && pt != ProtocolType.None)
+            return (pt != ProtocolType.Invalid && pt != ProtocolType.NoVariant)
                    ? bt.ToString() + "/" + pt.ToString()
                    : bt.ToString();
         }

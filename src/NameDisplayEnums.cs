@@ -45,6 +45,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
     [Flags]
     internal enum ObjectQualifiers
     {
+        None = 0,
         /// <summary>
         /// Flag values may be combined, e.g. SignalName | NodeName = 17.
         /// </summary>
@@ -102,6 +103,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
     [Flags]
     public enum QualifiersForNameDisplay
     {
+        None = 0,
         Network = 1,
         Database = 2,
         Node = 4,

@@ -26,7 +26,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         /// </summary>
         /// <param name="parameter"></param>
         public ParameterListValueObject(ConfiguredParameterList parameter)
-            : base((IConfiguredValueObject)parameter)
+            : base(parameter)
         {
             // The list object is read from the concrete ConfiguredParameterList, while later
             // updates go through IConfiguredParameterList.
@@ -70,7 +70,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         /// <summary>
         /// Get the Value Table
         /// </summary>
-        public override IValueTable ValueTable
+        public override Vector.CANalyzer.ConfiguredObjects.ValueObjects.IValueTable ValueTable
         {
             // Null when the list is unresolved as well as when it has no value table.
             get => mParamObject == null

@@ -26,7 +26,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         /// </summary>
         /// <param name="parameter"></param>
         public ParameterValueObject(ConfiguredParameterScalar parameter)
-            : base((IConfiguredValueObject)parameter)
+            : base(parameter)
         {
             // The configured parameter is cast to IConfiguredValueObject for the base call, but
             // the parameter object itself is read from the concrete type here.
@@ -73,7 +73,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         /// <summary>
         /// Get the value table for the parameter
         /// </summary>
-        public override IValueTable ValueTable
+        public override Vector.CANalyzer.ConfiguredObjects.ValueObjects.IValueTable ValueTable
         {
             // Null with no parameter resolved; callers must treat a missing value table and an
             // unresolved parameter alike.

@@ -77,7 +77,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         case SymbolItemType.ValueTableValue:
         case SymbolItemType.Waveform:
           {
-            resultList.Add(CreateConfiguredEvent(symbolData, svHandling));
+            resultList.Add(CreateConfiguredEvent(symbolData, svHandling) as IConfiguredValueObject);
             break;
           }
       }
@@ -208,7 +208,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
     }
     public string GetObjectNameFromPersistentString(string persistentString)
     {
-      return Vector.CANalyzer.Serialization.PersistentDataRead.ExtractClassnameOnly(persistentString);
+      return PersistentDataRead.ExtractClassnameOnly(persistentString);
     }
   }
 }

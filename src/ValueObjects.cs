@@ -7,7 +7,6 @@ using Vector.CANalyzer.BasicTypes;
 using Vector.COMdbLib;
 using System.Runtime.InteropServices;
 using Vector.CANalyzer.ValueObjects;
-using Vector.Diagnostics.SymbolAccess;
 
 namespace Vector.CANalyzer.ConfiguredObjects
 {

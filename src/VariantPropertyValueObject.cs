@@ -72,7 +72,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         /// <summary>
         /// Get Value Table
         /// </summary>
-        public override IValueTable ValueTable
+        public override Vector.CANalyzer.ConfiguredObjects.ValueObjects.IValueTable ValueTable
         {
             // Null when no control variable is resolved.
             get => mVarPropObject == null

@@ -48,7 +48,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         /// <summary>
         /// Get the ValueTable
         /// </summary>
-        public override IValueTable ValueTable => null;
+        public override Vector.CANalyzer.ConfiguredObjects.ValueObjects.IValueTable ValueTable => null;
 
         /// <summary>
         /// Get the object type
