@@ -22,7 +22,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         {
             mName = name;
             mDBName = dbName;
-            // A name that no longer resolves in the database marks the object Deleted from the
+            // A name that no longer resolves in the database marks the object NotFound from the
             // start.
             this.CurrentState = (EnvVar == null) ? DBChangeResult.NotFound : DBChangeResult.NoChange;
         }
@@ -281,7 +281,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                             }
                         }
 
-                        // Front qualification gives "qualifiers + separator + name"; otherwise the
+                        // Before qualification gives "qualifiers + separator + name"; otherwise the
                         // name comes first, then BEFORE_RIGHT_QUAL and the qualifiers.
                         if (qualification == NameQualificationPosition.Before)
                         {
@@ -325,7 +325,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                 else
                     CurrentState = DBChangeResult.NoChange;
                 // A rename that still resolves is reported as Changed so listeners refresh, while
-                // CurrentState itself stays Unchanged.
+                // CurrentState itself stays NoChange.
                 DBChangeResult sendState = (CurrentState == DBChangeResult.NoChange) ? DBChangeResult.Changed : CurrentState;
                 FireValueObjectChange(sendState);
             }
@@ -382,7 +382,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             //the environment variables cannot be "changed",
             //they just get renamed...
             DBChangeResult newState = (EnvVar == null) ? DBChangeResult.NotFound : DBChangeResult.NoChange;
-            // Here a resolving variable reports Unchanged, not Changed, unlike SetObjectName.
+            // Here a resolving variable reports NoChange, not Changed, unlike SetObjectName.
             CurrentState = newState;
             FireValueObjectChange(newState);
         }

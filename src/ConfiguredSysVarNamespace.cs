@@ -74,7 +74,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 		private DBChangeResult DoCheckDBConnection()
 		{
 			// A namespace exists only if the manager can still resolve the path; the result is
-			// either ObjectUnknown or OK.
+			// either NotFound or NoChange.
 			DBChangeResult result = ( Namespace == null ) ? DBChangeResult.NotFound : DBChangeResult.NoChange;
 			return result;
 		}

@@ -161,7 +161,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         }
         /// <summary>
         /// Returns the hit count of the last search tried. qualificationDepthForChannelOrNetwork
-        /// reports which qualifier gave the unique hit. It is NULLVALUE when only the name and ID
+        /// reports which qualifier gave the unique hit. It is None when only the name and ID
         /// were swapped, and otherwise the starting depth. Searching by frame ID is skipped unless
         /// allowFrameIdSearch is set.
         /// </summary>

@@ -155,6 +155,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             /// </summary>
             public void GetObjectData(SerializationInfo info, StreamingContext context)
             {
+                info.AddValue("SerializationVersion", new SerializationVersion(1, 1, 0));
                 info.AddValue("Tag", mTag);
                 info.AddValue("IsFlagsEnum", mIsFlagsEnum);
                 info.AddValue("NrOfTypes", mSettings.Length);
@@ -318,6 +319,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             #region Serialization
             public void GetObjectData(SerializationInfo info, StreamingContext context)
             {
+                info.AddValue("SerializationVersion", new SerializationVersion(1, 1, 0));
                 info.AddValue("DisplayTypes", mDisplayTypeSettings);
                 info.AddValue("QualificationPositions", mQualificationPositionSettings);
                 info.AddValue("ShortenizationRules", mObjectNameShortenizationRuleSettings);
