@@ -68,13 +68,19 @@ namespace Vector.CANalyzer.ValueObjects
                 return Calculated(rawMin, rawMax, encoding != null ? encoding.Factor : 1, encoding != null ? encoding.Offset : 0);
             }
             IDataTypeDeclaration declaration = dbObject as IDataTypeDeclaration;
-            IEnumDataType enumType = declaration != null ? declaration.DataType as IEnumDataType : null;
+            IDataType dataType = declaration != null ? declaration.DataType : null;
+            while (dataType is IDataTypeDeclaration && dataType != ((IDataTypeDeclaration)dataType).DataType)
+            {
+                // A type definition stands for the type it declares.
+                dataType = ((IDataTypeDeclaration)dataType).DataType;
+            }
+            IEnumDataType enumType = dataType as IEnumDataType;
             if (enumType != null && enumType.EnumElements.OfType<IEnumElementUInt32>().Any())
             {
                 var values = enumType.EnumElements.OfType<IEnumElementUInt32>().Select(e => (double)e.Value).ToList();
                 return Calculated(values.Min(), values.Max(), 1, 0);
             }
-            ICommonDataType commonType = declaration != null ? declaration.DataType as ICommonDataType : null;
+            ICommonDataType commonType = dataType as ICommonDataType;
             if (commonType != null)
             {
                 switch (commonType.BaseDataType)
