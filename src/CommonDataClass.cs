@@ -387,15 +387,15 @@ namespace Vector.CANalyzer.ConfiguredObjects
         /// <returns>The combined value</returns>
         public int ToLong()
         {
-            // Packs the fields from the top down: CycleRep, then 8 bits for ChannelMask, 2 bits
-            // for BaseCycle and 6 bits for SlotId. For example, CycleRep 4, ChannelMask 3,
-            // BaseCycle 1 and SlotId 10 give 4, 1024, 1027, 4108, 4109, 262976 and finally 262986.
+            // Packs the fields from the top down in the layout the constructor splits: CycleRep,
+            // then 2 bits for ChannelMask, 6 bits for BaseCycle and 16 bits for SlotId. For
+            // example, CycleRep 4, ChannelMask 3, BaseCycle 1 and SlotId 10 give 0x04C1000A.
             uint x = CycleRep;
-            x <<= 8;
-            x += ChannelMask;
             x <<= 2;
-            x += BaseCycle;
+            x += ChannelMask;
             x <<= 6;
+            x += BaseCycle;
+            x <<= 16;
             x += SlotId;
             // The packed value may set the top bit, so it is reinterpreted as a signed int without
             // an overflow check. This keeps it in the int-typed mFrameOrPDUId.

@@ -172,8 +172,7 @@ namespace Vector.CANalyzer.DatabaseUtils
         /// <summary>A network is J1939 when its ProtocolType attribute says so.</summary>
         public static J1939Formats GetJ1939Format(IDBNetwork network)
         {
-            DBNetwork dbNetwork = network as DBNetwork;
-            string protocol = dbNetwork != null ? dbNetwork.Attributes.GetStringValue("ProtocolType") : null;
+            string protocol = network != null ? network.Attributes.GetStringValue("ProtocolType") : null;
             return protocol == "J1939" ? J1939Formats.J1939Format_New : J1939Formats.J1939Format_None;
         }
 

@@ -243,6 +243,24 @@ namespace ConfiguredObjects.Tests
         }
 
         [Fact]
+        public void ARenamedFlexRayFrameIsFoundAgainBySlotCycleAndChannel()
+        {
+            var cluster = AddNetwork(new FlexRayCluster("Backbone"), "Backbone", BusType.FlexRay, 1, "FR1");
+            cluster.AddFrame(new FlexRayFrame("Steering", 12, 1, 4, 3));
+            var frame = Create<IConfiguredFrameOrPDU>(FrameItem("Steering", "Backbone", BusType.FlexRay));
+            var renamed = new FlexRayCluster("Backbone");
+            renamed.AddFrame(new FlexRayFrame("SteeringWheel", 12, 2, 4, 3));
+            renamed.AddFrame(new FlexRayFrame("SteeringAngle", 12, 1, 4, 3));
+
+            Manager.RemoveNetwork("Backbone");
+            Manager.AddNetwork("Backbone", renamed, new Vector.CANalyzer.DatabaseUtils.AppChannelMapping(BusType.FlexRay, 1));
+            Context.DBLibAccess.FireDatabaseChangedPrior();
+
+            Assert.Equal(DBChangeResult.NoChange, frame.CheckDBConnection());
+            Assert.Equal("SteeringAngle", frame.GetObjectName());
+        }
+
+        [Fact]
         public void AFrameInTwoNetworksIsQualifiedByItsDatabase()
         {
             AddPowertrain();
