@@ -150,6 +150,7 @@ namespace ConfiguredObjects.Tests
             Assert.Equal(DBChangeResult.NoChange, ns.CheckDBConnection());
             Assert.Equal("System Variable Namespace", ns.GetItemTypeName());
             Assert.Equal(DBChangeResult.NotFound, missing.CheckDBConnection());
+            Assert.True(ns.Equals(Restore(ns)));
             Assert.Equal("Vehicle::Sub", ns.GetNameForDisplay(NameDisplayType.Custom));
             NameDisplaySettings.Instance.SetSVNamespacesNotShownInCustomSetting(new[] { "::Vehicle" });
             Assert.Equal("Sub", ns.GetNameForDisplay(NameDisplayType.Custom));
@@ -386,6 +387,9 @@ namespace ConfiguredObjects.Tests
             Assert.Equal("Trace Item", traceItem.GetItemTypeName());
             Assert.True(traceItem.Equals(Restore(traceItem)));
             Assert.Equal(DBChangeResult.NotFound, missing.CheckDBConnection());
+            items.Items.Clear();
+            items.FireTraceItemsChanged();
+            Assert.Equal(DBChangeResult.NotFound, traceItem.CheckDBConnection());
         }
     }
 }
