@@ -68,12 +68,8 @@ namespace Vector.CANalyzer.ValueObjects
                 return Calculated(rawMin, rawMax, encoding != null ? encoding.Factor : 1, encoding != null ? encoding.Offset : 0);
             }
             IDataTypeDeclaration declaration = dbObject as IDataTypeDeclaration;
-            IDataType dataType = declaration != null ? declaration.DataType : null;
-            while (dataType is IDataTypeDeclaration && dataType != ((IDataTypeDeclaration)dataType).DataType)
-            {
-                // A type definition stands for the type it declares.
-                dataType = ((IDataTypeDeclaration)dataType).DataType;
-            }
+            // A type definition stands for the type it declares.
+            IDataType dataType = Vector.CANalyzer.ConfiguredObjects.IPBServiceData.ResolveDataTypeDef(declaration);
             IEnumDataType enumType = dataType as IEnumDataType;
             if (enumType != null && enumType.EnumElements.OfType<IEnumElementUInt32>().Any())
             {
