@@ -332,7 +332,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 						displayName		= objectName;
 						displayName		+= BEFORE_RIGHT_QUAL;
 						displayName		+= cQualifierPrefix;
-						string		objectSysVarPath = SysVarPath;
+						string		objectSysVarPath = Path;
 						if( IsArraySV )
 						{
 							objectSysVarPath += GetArrayIndexString();
@@ -538,7 +538,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			data.GetPersValue( out mSysVarName );
 			data.GetPersValue( out mNamespace );
 			data.GetPersValue( out mArrayIndex );
-			data.GetPersValue( out mArrayHandling );
+			data.GetFlagsEnumPersValue( out mArrayHandling );
 		}
 
 		#endregion

@@ -28,10 +28,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			else
 			{
 				mPath = str;
-				// Only this branch checks the state; an object read from a persistent string keeps
-				// its default state until the context changes or definitions change.
-				CurrentState = DoCheckDBConnection();
 			}
+			CurrentState = DoCheckDBConnection();
 		}
 
 		private void	FillDataFromPersistentString( string persistentString )

@@ -568,9 +568,9 @@ namespace Vector.CANalyzer.ConfiguredObjects
     protected override void ConfiguredObjectChanged(object sender, ConfiguredObjectChangedEventArgs args)
     {
       ConfiguredSysVar sysVarConfiguredObject = mConfiguredObject as ConfiguredSysVar;
-      // If the configured object is not a ConfiguredSysVar, the element becomes null and the
-      // getters fall back to their empty defaults.
-      mDBObjectBase = sysVarConfiguredObject != null ? sysVarConfiguredObject.SysVar : null;
+      // A variable gives its system variable, a member its member element; an element that is
+      // not found becomes null and the getters fall back to their empty defaults.
+      mDBObjectBase = sysVarConfiguredObject != null ? sysVarConfiguredObject.SysVar : (mConfiguredObject as ConfiguredSysVarMember)?.SysVarMember;
 
       // Clearing the cache forces the next ValueTable read to rebuild from the new element.
       mValueTable = null;
@@ -842,9 +842,6 @@ namespace Vector.CANalyzer.ConfiguredObjects
     // recalculate mDBObject if mConfiguredSysVar has changed.
     protected override void ConfiguredObjectChanged(object sender, ConfiguredObjectChangedEventArgs args)
     {
-      // The base class reads the element as ConfiguredSysVar. A member configured object is only
-      // turned into an element there if it is also a ConfiguredSysVar; otherwise mDBObjectBase,
-      // and with it mDBObject, becomes null.
       base.ConfiguredObjectChanged(sender, args);
       // The base call must run first, because it refreshes mDBObjectBase before this cast reads
       // it.

@@ -103,6 +103,40 @@ namespace ConfiguredObjects.Tests
         }
 
         [Fact]
+        public void ACombinedArrayHandlingComesBackFromThePersistentString()
+        {
+            AddDefinitions();
+
+            var history = SysVar("Vehicle::History", SysVarHandling.DontAllowArrays | SysVarHandling.DontAllowValueSequences);
+
+            Assert.Equal(DBChangeResult.NotFound, Restore(history).CheckDBConnection());
+        }
+
+        [Fact]
+        public void AMemberShowsVariableAndMemberBeforeTheQualifiersAfterIt()
+        {
+            AddDefinitions();
+            NameDisplaySettings.Instance.QualificationPosition[ObjectTypeForNameDisplay.SysVar] = NameQualificationPosition.After;
+
+            Assert.Equal("Pos.x //Sysvar::Vehicle", SysVar("Vehicle::Pos.x").GetNameForDisplay(NameDisplayType.MoreObjectInfo));
+            Assert.Equal("Speed //Sysvar::Vehicle", SysVar("Vehicle::Speed").GetNameForDisplay(NameDisplayType.MoreObjectInfo));
+        }
+
+        [Fact]
+        public void AMemberValueObjectFollowsItsElementAfterADefinitionsChange()
+        {
+            AddDefinitions();
+            IValueObject value = SysVar("Vehicle::Pos.x").CreateValueObject();
+
+            Context.SVManager.AddSVDefinitionFile(WriteFile("<systemvariables><namespace name='Other'/></systemvariables>"));
+            Context.SVManager.FireSVDefinitionsChanged();
+
+            Assert.Equal(typeof(double), value.ValueType);
+            Assert.Equal("m", value.Unit);
+            Assert.Equal(5.0, value.RangeMax);
+        }
+
+        [Fact]
         public void UniqueNamesAreShortenedOnlyWhileTheyStayUnique()
         {
             AddDefinitions();
@@ -154,6 +188,19 @@ namespace ConfiguredObjects.Tests
             Assert.Equal("Vehicle::Sub", ns.GetNameForDisplay(NameDisplayType.Custom));
             NameDisplaySettings.Instance.SetSVNamespacesNotShownInCustomSetting(new[] { "::Vehicle" });
             Assert.Equal("Sub", ns.GetNameForDisplay(NameDisplayType.Custom));
+        }
+
+        [Fact]
+        public void ANamespaceFromAPersistentStringIsChecked()
+        {
+            AddDefinitions();
+            var item = new SymbolSelectionItem { ItemType = SymbolItemType.SysVarNamespace, FullName = "Vehicle::None" };
+            var missing = Create<IConfiguredObject>(item);
+            item.FullName = "Vehicle::Sub";
+            var ns = Create<IConfiguredObject>(item);
+
+            Assert.Equal(DBChangeResult.NotFound, Restore(missing).CheckDBConnection());
+            Assert.Equal(DBChangeResult.NoChange, Restore(ns).CheckDBConnection());
         }
 
         private ParameterScope FillScope()
