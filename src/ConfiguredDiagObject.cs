@@ -776,7 +776,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
 		protected ConfiguredDiagObject(SerializationInfo info, StreamingContext context)
 			: base(info, context)
 		{
-			this.FillDataFromPersistentString(info.GetString(ConfiguredObjectBase.PERSISTENCY_KEY), ConfiguredDiagObject.PERSISTENCY_TAG);
+			string persistentString = info.GetString(ConfiguredObjectBase.PERSISTENCY_KEY);
+			this.FillDataFromPersistentString(persistentString, PersistentDataRead.ExtractClassnameOnly(persistentString));
 			this.CurrentState = this.DoCheckDBConnection();
 		}
 

@@ -67,11 +67,11 @@ namespace Vector.CANalyzer.ConfiguredObjects
                     sAccess.GetParameterPhysType(mConfiguredObject.Service, primitive, mConfiguredObject.Parameter);
                 
                 // A zero type for a positive response means the lookup found nothing, so the first
-                // response primitive holding this parameter is tried instead.
+                // positive response primitive holding this parameter is tried instead.
                 if (parameterType == 0 && mConfiguredObject.IsPositiveResponse)
                 {
                     var responsePrms = sAccess.GetPrimitivesForParameter(mConfiguredObject.Service,
-                        (int)SymbolItemPrimitiveType.NegativeResponse, mConfiguredObject.Parameter);
+                        (int)SymbolItemPrimitiveType.PositiveResponse, mConfiguredObject.Parameter);
                     
                     if (responsePrms != null && responsePrms.Length > 0)
                         parameterType = sAccess.GetParameterPhysType(mConfiguredObject.Service, responsePrms[0], mConfiguredObject.Parameter);

@@ -63,14 +63,35 @@ namespace ConfiguredObjects.Tests
             AddPowertrain();
             var signal = Create<IConfiguredDBSignal>(EngineSpeed);
             var frame = Create<IConfiguredObject>(new SymbolSelectionItem { ItemType = SymbolItemType.Message, BusType = BusType.CAN, DatabaseName = "Powertrain", MessageName = "EngineData" });
+            var node = Create<IConfiguredNode>(new SymbolSelectionItem { ItemType = SymbolItemType.Node, BusType = BusType.CAN, DatabaseName = "Powertrain", NodeName = "Engine" });
 
             var signalCopy = RoundTrip(signal);
             var frameCopy = RoundTrip(frame);
+            var nodeCopy = RoundTrip(node);
 
             Assert.True(signal.Equals(signalCopy));
             Assert.True(frame.Equals(frameCopy));
             Assert.Equal(DBChangeResult.NoChange, signalCopy.CheckDBConnection());
             Assert.NotNull(signalCopy.DBSignal);
+            Assert.True(node.Equals(nodeCopy));
+            Assert.NotNull(nodeCopy.GetNode());
+        }
+
+        [Fact]
+        public void ADiagnosticValueComesBackFromBinarySerialization()
+        {
+            Context.DiagnosticManager.OpenDatabase("ECU1", WriteFile(ScopeJobTests.Description), "Engine", "", "en");
+            var parameter = Create<IConfiguredObject>(new SymbolSelectionItem
+            {
+                ItemType = SymbolItemType.DiagnosticParameter, DatabaseName = "ECU1", SignalName = "Session_Start", NodeName = "Session",
+                MessageName = "Resp=Ok", Name = "Level", ID = (int)SymbolItemPrimitiveType.PositiveResponse,
+            });
+
+            var copy = RoundTrip(parameter);
+            Context.DiagnosticManager.FireDiagnosticDescriptionsChanged();
+
+            Assert.True(parameter.Equals(copy));
+            Assert.Equal(DBChangeResult.NoChange, copy.CheckDBConnection());
         }
 
         [Fact]

@@ -334,7 +334,7 @@ namespace ConfiguredObjects.Tests
             Assert.True(ramp.Equals(Restore(ramp)));
         }
 
-        private const string Description = @"<diagnostics>
+        internal const string Description = @"<diagnostics>
   <ecu name='Engine'>
     <variant name='Common'/>
     <class name='Session'>
@@ -343,6 +343,7 @@ namespace ConfiguredObjects.Tests
         <primitive name='Resp' selector='Ok' type='positive'>
           <parameter name='Level' type='REAL' unit='V' value='12'><enum value='1' text='Low'/></parameter>
         </primitive>
+        <primitive name='Resp2' type='positive'><parameter name='Extra' type='REAL'/></primitive>
       </service>
     </class>
     <dtc code='P0100' text='Mass air flow'><parameter name='Temperature' type='INTEGER' unit='degC'/></dtc>
@@ -378,6 +379,18 @@ namespace ConfiguredObjects.Tests
             Assert.Equal("Low", value.ValueTable.GetDescription(1));
             Assert.True(parameter.Equals(Restore(parameter)));
             Assert.True(dtc.Equals(Restore(dtc)));
+        }
+
+        [Fact]
+        public void APositiveResponseParameterMissingInItsPrimitiveTakesTheTypeFromAnotherPositiveResponse()
+        {
+            Context.DiagnosticManager.OpenDatabase("ECU1", WriteFile(Description), "Engine", "", "en");
+            var item = DiagItem(SymbolItemType.DiagnosticParameter);
+            item.MessageName = "Resp=Ok";
+            item.Name = "Extra";
+            item.ID = (int)SymbolItemPrimitiveType.PositiveResponse;
+
+            Assert.Equal(typeof(long), Create<IConfiguredValueObject>(item).CreateValueObject().ValueType);
         }
 
         [Fact]
