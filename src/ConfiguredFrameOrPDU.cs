@@ -662,8 +662,9 @@ namespace Vector.CANalyzer.ConfiguredObjects
     {
       // The depth must be None before identification so that the initial search is used.
       this.mFrameData = new FrameData(symbolData, this.Context);
+      // A selection carries no frame ID, so the search by name does not fall back to one.
       this.mQualificationDepth = ObjectQualifiers.None;
-      this.InitIdentification(true);
+      this.InitIdentification(false);
     }
 
     /// <summary>

@@ -187,6 +187,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             newSymbolData.MessageName = symbolData.MessageName;
             newSymbolData.NodeName = symbolData.NodeName;
             newSymbolData.SignalName = symbolData.SignalName;
+            newSymbolData.NetworkName = symbolData.NetworkName;
 
             int vteIndex;
             // The part of FullName before the first separator is the description, and the rest is

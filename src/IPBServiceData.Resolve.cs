@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Vector.COMdbLib;
 
 namespace Vector.CANalyzer.ConfiguredObjects
@@ -7,13 +6,12 @@ namespace Vector.CANalyzer.ConfiguredObjects
     {
         /// <summary>
         /// A type definition is a data type that declares another one; the chain is followed to the
-        /// data type it stands for. A chain that comes back to itself ends where it repeats.
+        /// data type it stands for.
         /// </summary>
         public static IDataType ResolveDataTypeDef(IDataType dataType)
         {
-            HashSet<IDataType> visited = new HashSet<IDataType>();
             IDataTypeDeclaration typeDef;
-            while ((typeDef = dataType as IDataTypeDeclaration) != null && visited.Add(dataType))
+            while ((typeDef = dataType as IDataTypeDeclaration) != null)
             {
                 dataType = typeDef.DataType;
             }

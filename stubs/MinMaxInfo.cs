@@ -68,26 +68,39 @@ namespace Vector.CANalyzer.ValueObjects
                 return Calculated(rawMin, rawMax, encoding != null ? encoding.Factor : 1, encoding != null ? encoding.Offset : 0);
             }
             IDataTypeDeclaration declaration = dbObject as IDataTypeDeclaration;
+            if (declaration == null)
+            {
+                return sNone;
+            }
             // A type definition stands for the type it declares.
-            IDataType dataType = Vector.CANalyzer.ConfiguredObjects.IPBServiceData.ResolveDataTypeDef(declaration);
+            IDataType dataType = declaration.DataType;
+            while (dataType is IDataTypeDeclaration)
+            {
+                dataType = ((IDataTypeDeclaration)dataType).DataType;
+            }
+            // Like a signal, a declaration is scaled by its first linear encoding.
+            ILinearEncodingAccess linear = declaration.SignalEncodingAccess as ILinearEncodingAccess;
+            ILinearEncoding scale = linear != null ? linear.LinearEncodings.FirstOrDefault() : null;
+            double factor = scale != null ? scale.Factor : 1;
+            double offset = scale != null ? scale.Offset : 0;
             IEnumDataType enumType = dataType as IEnumDataType;
             if (enumType != null && enumType.EnumElements.OfType<IEnumElementUInt32>().Any())
             {
                 var values = enumType.EnumElements.OfType<IEnumElementUInt32>().Select(e => (double)e.Value).ToList();
-                return Calculated(values.Min(), values.Max(), 1, 0);
+                return Calculated(values.Min(), values.Max(), factor, offset);
             }
             ICommonDataType commonType = dataType as ICommonDataType;
             if (commonType != null)
             {
                 switch (commonType.BaseDataType)
                 {
-                    case CommonBaseDataType.Boolean: return Calculated(0, 1, 1, 0);
-                    case CommonBaseDataType.SignedChar: return Calculated(sbyte.MinValue, sbyte.MaxValue, 1, 0);
-                    case CommonBaseDataType.UnsignedChar: return Calculated(byte.MinValue, byte.MaxValue, 1, 0);
-                    case CommonBaseDataType.SignedShort: return Calculated(short.MinValue, short.MaxValue, 1, 0);
-                    case CommonBaseDataType.UnsignedShort: return Calculated(ushort.MinValue, ushort.MaxValue, 1, 0);
-                    case CommonBaseDataType.SignedLong: return Calculated(int.MinValue, int.MaxValue, 1, 0);
-                    case CommonBaseDataType.UnsignedLong: return Calculated(uint.MinValue, uint.MaxValue, 1, 0);
+                    case CommonBaseDataType.Boolean: return Calculated(0, 1, factor, offset);
+                    case CommonBaseDataType.SignedChar: return Calculated(sbyte.MinValue, sbyte.MaxValue, factor, offset);
+                    case CommonBaseDataType.UnsignedChar: return Calculated(byte.MinValue, byte.MaxValue, factor, offset);
+                    case CommonBaseDataType.SignedShort: return Calculated(short.MinValue, short.MaxValue, factor, offset);
+                    case CommonBaseDataType.UnsignedShort: return Calculated(ushort.MinValue, ushort.MaxValue, factor, offset);
+                    case CommonBaseDataType.SignedLong: return Calculated(int.MinValue, int.MaxValue, factor, offset);
+                    case CommonBaseDataType.UnsignedLong: return Calculated(uint.MinValue, uint.MaxValue, factor, offset);
                 }
             }
             return sNone;

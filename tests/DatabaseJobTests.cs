@@ -66,8 +66,12 @@ namespace ConfiguredObjects.Tests
         {
             var bus = AddPowertrain();
             bus.AddFrame(new CANFrame("Diagnostics", 0x80000123u));
+            AddNetwork(new CANBus("Streams"), "Streams", BusType.CAN, 2, "CAN2").AddFrame(new PDU("Status"));
+            var pduItem = FrameItem("Status", "Streams");
+            pduItem.ItemType = SymbolItemType.PDU;
 
             var configured = Create<IConfiguredFrameOrPDU>(FrameItem("Diagnostics", "Powertrain"));
+            var pdu = Create<IConfiguredFrameOrPDU>(pduItem);
 
             Assert.Equal(DBChangeResult.NoChange, configured.CheckDBConnection());
             Assert.Equal(0x80000123u, configured.GetFrameOrPDU().ID);
@@ -75,6 +79,22 @@ namespace ConfiguredObjects.Tests
             Assert.Equal("CAN1::Powertrain::Diagnostics", configured.GetNameForDisplay(NameDisplayType.Custom));
             Assert.Equal("CAN Frame", configured.GetItemTypeName());
             Assert.True(configured.Equals(Restore(configured)));
+            Assert.Equal(DBChangeResult.NoChange, pdu.CheckDBConnection());
+            Assert.Equal("CAN/PDUStreaming PDU", pdu.GetItemTypeName());
+            Assert.True(pdu.Equals(Restore(pdu)));
+        }
+
+        [Fact]
+        public void AFrameOrPDUPickedByAMissingNameIsNotFound()
+        {
+            var bus = AddPowertrain();
+            bus.AddFrame(new CANFrame("Wipers", 0));
+            bus.AddFrame(new PDU("Status"));
+            var pduItem = FrameItem("Mirror", "Powertrain");
+            pduItem.ItemType = SymbolItemType.PDU;
+
+            Assert.Equal(DBChangeResult.NotFound, Create<IConfiguredObject>(FrameItem("Sunroof", "Powertrain")).CheckDBConnection());
+            Assert.Equal(DBChangeResult.NotFound, Create<IConfiguredObject>(pduItem).CheckDBConnection());
         }
 
         [Fact]
@@ -125,6 +145,9 @@ namespace ConfiguredObjects.Tests
             outer.Members.Add(new DataTypeDeclaration("a", inner));
             var service = new ServiceInterface("Climate", new EthernetPackage("vehicle"), 1);
             service.Events.Add(new ServiceEvent("TemperatureChanged", new DataTypeDeclaration("temperature", new TypedefDataType("Celsius", byteType))));
+            var humidity = new DataTypeDeclaration("humidity", byteType);
+            humidity.Encodings.AddLinear(0.5, 0, "%").AddText(255, 255, "Invalid");
+            service.Events.Add(new ServiceEvent("HumidityChanged", humidity));
             service.Fields.Add(new DataTypeDeclaration("State", outer));
             var network = AddNetwork(new EthernetCluster("Body"), "Body", BusType.Eth, 1, "Eth1");
             network.AddNode(new EthernetNode("ClimateControl", new ApplicationEndPoint(new ProvidedServiceInstance(5, service))));
@@ -144,6 +167,34 @@ namespace ConfiguredObjects.Tests
             Assert.Equal(typeof(int), value.ValueType);
             Assert.Equal(new[] { 0.0, 255.0 }, new[] { value.RangeMin, value.RangeMax });
             Assert.True(configured.Equals(Restore(configured)));
+        }
+
+        [Fact]
+        public void ALinearEncodedSomeIPParameterHasAScaledRange()
+        {
+            AddClimateService();
+
+            IValueObject value = Create<IConfiguredValueObject>(ServiceParameterItem(VServiceMethodType.kMethodTypeEvent, "HumidityChanged", "humidity")).CreateValueObject();
+
+            Assert.Equal(typeof(double), value.ValueType);
+            Assert.Equal(new[] { 0.0, 127.5 }, new[] { value.RangeMin, value.RangeMax });
+        }
+
+        [Fact]
+        public void AValueTableEntryOfASomeIPParameterIsMadeFromASelection()
+        {
+            AddClimateService();
+            var item = Create<IConfiguredObject>(ServiceParameterItem(VServiceMethodType.kMethodTypeEvent, "HumidityChanged", "humidity")).GetSymbolicData();
+            item.BusType = (BusType)(((int)item.ItemType << 16) | (int)item.BusType);
+            item.ItemType = SymbolItemType.ValueTableValue;
+            item.FullName = "Invalid." + item.FullName;
+            item.DatabaseName = "Invalid." + item.DatabaseName;
+
+            var configured = Create<IConfiguredValueTableEntry>(item);
+
+            Assert.Equal(DBChangeResult.NoChange, configured.CheckDBConnection());
+            Assert.Equal(255, configured.ValueTableEntry.MinValue);
+            Assert.True(configured.Equals(Create<IConfiguredObject>(configured.GetSymbolicData())));
         }
 
         [Fact]
