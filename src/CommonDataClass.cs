@@ -442,7 +442,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         {
             get
             {
-                // An empty name is shown as the resource placeholder rather than as a blank.
+                // An empty name gives the NoNetworkName resource, which is empty as well.
                 if (!String.IsNullOrEmpty(mNetworkName))
                     return mNetworkName;
                 return Resources.NoNetworkName;

@@ -295,8 +295,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
         
         public static string InterfaceName(BusType bt, ProtocolType pt)
         {
-            // Invalid and None both mean there is no protocol, so only the bus name is shown, such
-            // as "CAN" as opposed to "CAN/XYZ".
+            // Invalid and NoVariant both mean there is no protocol, so only the bus name is shown,
+            // such as "CAN" as opposed to "CAN/XYZ".
             return (pt != ProtocolType.Invalid && pt != ProtocolType.NoVariant)
                    ? bt.ToString() + "/" + pt.ToString()
                    : bt.ToString();

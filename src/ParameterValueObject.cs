@@ -28,8 +28,6 @@ namespace Vector.CANalyzer.ConfiguredObjects
         public ParameterValueObject(ConfiguredParameterScalar parameter)
             : base(parameter)
         {
-            // The configured parameter is cast to IConfiguredValueObject for the base call, but
-            // the parameter object itself is read from the concrete type here.
             mParamObject = parameter.ParameterObject;
 
             // Any symbol type other than Scalar counts as symbolic, and only a symbolic parameter

@@ -149,40 +149,4 @@ namespace Vector.CANalyzer.ConfiguredObjects
         SymParamMultiListStructMemberSysVar = NotificationList,
         Number = 10,
     }
-
-    /// <summary>
-    /// A communication channel of the application: bus type and channel number.
-    /// </summary>
-    public struct ApplicationChannel
-    {
-        /// <summary>
-        /// The channel number that stands for any channel.
-        /// </summary>
-        public const ushort CHANNEL_WILDCARD = 0xFFFF;
-
-        public ApplicationChannel(uint channel, BusType busType)
-            : this()
-        {
-            ChannelNumber = channel;
-            BusType = busType;
-        }
-
-        public BusType BusType { get; private set; }
-
-        public uint ChannelNumber { get; private set; }
-    }
-
-    /// <summary>
-    /// A client of one of the change notifications that an EventProxy forwards.
-    /// </summary>
-    public interface IEventProxyClient
-    {
-    }
-
-    /// <summary>
-    /// A configured system variable.
-    /// </summary>
-    public interface IConfiguredSysVar : IConfiguredValueObject, IConfiguredSysVarElement
-    {
-    }
 }

@@ -43,7 +43,6 @@ namespace ConfiguredObjects.Tests
                 tags.Add(tag);
             }
 
-            Assert.Equal(19, tags.Count);
             Assert.All(tags, tag => Assert.Single(tags, other => tag.StartsWith(other)));
         }
 

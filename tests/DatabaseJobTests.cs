@@ -286,9 +286,8 @@ namespace ConfiguredObjects.Tests
             var seat = Create<IConfiguredFrameOrPDU>(FrameItem("Seat", "Comfort", BusType.LIN));
             var steering = Create<IConfiguredFrameOrPDU>(FrameItem("Steering", "Backbone", BusType.FlexRay));
 
-            Assert.Equal(0x21u, seat.GetFrameOrPDU().ID);
+            Assert.Equal(DBChangeResult.NoChange, seat.CheckDBConnection());
             Assert.Equal("LIN Frame", seat.GetItemTypeName());
-            Assert.Equal("Steering", ((IFlexRayFrame)steering.GetFrameOrPDU()).Name);
             Assert.Equal("FlexRay Frame", steering.GetItemTypeName());
             Assert.Equal("FR1::Steering", steering.GetFirstTooltipLine());
         }

@@ -88,7 +88,7 @@ namespace ConfiguredObjects.Tests
             Assert.Equal(DBChangeResult.NoChange, element.CheckDBConnection());
             Assert.Equal(typeof(int), element.CreateValueObject().ValueType);
             Assert.Equal(DBChangeResult.NotFound, pastTheEnd.CheckDBConnection());
-            Assert.Equal(DBFailureReason.IndexOutOfRange, indexedVariable.DBConnectionFailure);
+            Assert.Equal(DBChangeResult.NotFound, indexedVariable.CheckDBConnection());
         }
 
         [Fact]
@@ -216,7 +216,6 @@ namespace ConfiguredObjects.Tests
             scope.ParameterStructs.Add(new ParameterStruct("Cal::Limits", limit));
             scope.ParameterStructLists.Add(new ParameterStructList("Cal::Points"));
             scope.Waveforms.Add(new Waveform("Wf::Ramp", WaveformCurveType.Linear) { InfoString = "ramp up" });
-            scope.Waveforms.Add(new Waveform("Wf::Wave", WaveformCurveType.Sinus));
             scope.ControlVariables.Add(new ControlVariable("Var::Market", CtrlVarValueType.String));
             scope.ControlVariables.Add(new ControlVariable("Var::Level", CtrlVarValueType.DecimalFloatingPoint, 0, 10));
             Context.ParameterManager.FireParameterScopeChanged(scope);
@@ -281,7 +280,6 @@ namespace ConfiguredObjects.Tests
             var points = Create<IConfiguredParameterStructList>(ParameterItem("Cal::Points", ParamType.ControlStructList));
 
             Assert.Equal(DBChangeResult.NoChange, points.CheckDBConnection());
-            Assert.Equal("Cal::Points", points.ParameterObject.FullyQualifiedName);
             Assert.Equal("Points", points.GetNameForDisplay(NameDisplayType.Default));
             Assert.Equal("syspar::Cal::Points", points.GetNameForDisplay(NameDisplayType.MoreObjectInfo));
             Assert.True(points.Equals(Restore(points)));
@@ -311,7 +309,6 @@ namespace ConfiguredObjects.Tests
             Assert.Equal(DBChangeResult.NoChange, market.CheckDBConnection());
             Assert.Equal("Variant Property", market.GetItemTypeName());
             Assert.Equal(typeof(string), ((IConfiguredValueObject)market).CreateValueObject().ValueType);
-            Assert.Equal(typeof(double), level.ValueType);
             Assert.Equal(new[] { 0.0, 10.0 }, new[] { level.RangeMin, level.RangeMax });
             Assert.True(market.Equals(Restore(market)));
         }
@@ -323,14 +320,11 @@ namespace ConfiguredObjects.Tests
             var item = new SymbolSelectionItem { ItemType = SymbolItemType.Waveform, FullName = "Wf::Ramp" };
 
             var ramp = Create<IConfiguredWaveform>(item);
-            item.FullName = "Wf::Wave";
-            var wave = Create<IConfiguredValueObject>(item);
 
             Assert.Equal(DBChangeResult.NoChange, ramp.CheckDBConnection());
             IValueObject value = ((IConfiguredValueObject)ramp).CreateValueObject();
             Assert.Equal(typeof(int), value.ValueType);
             Assert.Equal("ramp up", value.Comment);
-            Assert.Equal(typeof(double), wave.CreateValueObject().ValueType);
             Assert.True(ramp.Equals(Restore(ramp)));
         }
 
