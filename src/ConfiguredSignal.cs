@@ -40,7 +40,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
       this.mSignalName = symbolData.SignalName;
       this.mFrameData = new FrameData(symbolData, this.Context);
       this.mQualificationDepth = ObjectQualifiers.None;
-      this.IdentifySignal();
+      // A selection has no frame ID, so the frame is searched by name only.
+      this.IdentifySignal(false);
     }
 
     public ConfiguredSignal(string persistentString)
@@ -299,7 +300,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
       this.FireValueObjectChange(changed ? DBChangeResult.Changed : this.CurrentState);
     }
 
-    private void IdentifySignal()
+    private void IdentifySignal(bool allowIdSearch = true)
     {
       this.mIsAmbiguous = false;
       bool firstIdentification = this.mQualificationDepth == ObjectQualifiers.None;
@@ -314,7 +315,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
       IMappedSignal found = null;
       ObjectQualifiers foundQualifiers = this.mQualificationDepth;
       int count = (this.Context == null || DatabaseHelpers.DBLibManager(this.Context) == null) ? 0
-        : DBLibObjectHelpers.ReidentifyObject(this.mFrameData, this.mQualificationDepth, true, out found, out foundQualifiers, this.FindUniqueSignalInDB, this.Context);
+        : DBLibObjectHelpers.ReidentifyObject(this.mFrameData, this.mQualificationDepth, allowIdSearch, out found, out foundQualifiers, this.FindUniqueSignalInDB, this.Context);
       if (count > 1)
       {
         // Ambiguous: a deeper qualification may still single the signal out.

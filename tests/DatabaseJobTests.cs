@@ -98,6 +98,23 @@ namespace ConfiguredObjects.Tests
         }
 
         [Fact]
+        public void ASignalPickedInAMissingFrameIsNotFoundWhileARenamedFrameIsFollowedById()
+        {
+            var bus = AddPowertrain();
+            bus.AddFrame(new CANFrame("Wakeup", 0)).AddSignal(new Signal("WakeReason", RuntimeValueType.INT, 8));
+            var signal = Create<IConfiguredDBSignal>(SignalItem());
+            var renamed = new CANBus("Powertrain");
+            renamed.AddFrame(new CANFrame("EngineData2", 0x100)).AddSignal(new Signal("EngineSpeed", RuntimeValueType.INT, 16));
+
+            Assert.Equal(DBChangeResult.NotFound, Create<IConfiguredObject>(SignalItem("WakeReason", "Sunroof")).CheckDBConnection());
+            Manager.RemoveNetwork("Powertrain");
+            Manager.AddNetwork("Powertrain", renamed, new Vector.CANalyzer.DatabaseUtils.AppChannelMapping(BusType.CAN, 1));
+            Context.DBLibAccess.FireDatabaseChangedPrior();
+            Assert.Equal(DBChangeResult.NoChange, signal.CheckDBConnection());
+            Assert.Equal("EngineData2", signal.MessageName);
+        }
+
+        [Fact]
         public void NodeJob()
         {
             AddPowertrain();
