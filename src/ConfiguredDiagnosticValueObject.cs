@@ -33,8 +33,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
 		}
 
 		/// <summary>
-		/// Only Parameter items can compare equal: every other type returns false at the Parameter
-		/// check, even for identical objects.
+		/// Items of every type compare equal when type, parameter, primitive, service and ECU agree;
+		/// Parameter items must also agree in their primitive type.
 		/// </summary>
 		public bool Equals(IConfiguredValueObject other)
 		{
@@ -47,7 +47,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			{
 				return false;
 			}
-			if (base.Parameter != configuredDiagnosticValueObject.Parameter || base.Type != DiagnosticObjectType.Parameter || base.ComputePrimitiveInfo() != configuredDiagnosticValueObject.ComputePrimitiveInfo() || base.Service != configuredDiagnosticValueObject.Service)
+			if (base.Parameter != configuredDiagnosticValueObject.Parameter || base.ComputePrimitiveInfo() != configuredDiagnosticValueObject.ComputePrimitiveInfo() || base.Service != configuredDiagnosticValueObject.Service)
 			{
 				return false;
 			}

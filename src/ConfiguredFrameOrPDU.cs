@@ -821,6 +821,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
       if ((this.Context == null) || (DatabaseHelpers.DBLibManager(this.Context) == null))
       {
         this.CurrentState = DBChangeResult.NotFound;
+        this.mDBFrame = null;
         this.FireConfiguredObjectChange(DBChangeResult.NotFound);
         return;
       }

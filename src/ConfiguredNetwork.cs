@@ -168,6 +168,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
       if ((appChannel.BusType == BusType.None) && (appChannel.ChannelNumber == 0))
       {
         // didn't find the network
+        result = DBChangeResult.NotFound;
 
         // try another network with the same channel
         if (allowChannelCheck)
@@ -178,13 +179,9 @@ namespace Vector.CANalyzer.ConfiguredObjects
           if (!string.IsNullOrEmpty(newName))
           {
             this.mNetworkName = newName;
-            // Returning here skips the protocol update below, so the protocol type stays as before
-            // until the next check.
-            return DBChangeResult.Changed;
+            result = DBChangeResult.Changed;
           }
         }
-
-        result = DBChangeResult.NotFound;
       }
       else
       {

@@ -442,7 +442,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
           string oldDisplayName = m_defaultDisplayName;
           m_defaultDisplayName = GetDefaultDisplayName();
 
-          if (m_configuredObjectChanged != null)
+          EventHandler<ConfiguredObjectChangedEventArgs> configuredObjectChanged = m_configuredObjectChanged;
+          if (configuredObjectChanged != null)
           {
             // Only NoChange is upgraded. A real database result such as Changed or NotFound is
             // passed on unchanged.
@@ -451,7 +452,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
               changeResult = DBChangeResult.DefaultDisplayNameChanged;
             }
 
-            this.m_configuredObjectChanged(this, new ValueObjectChangedEventArgs(changeResult));
+            configuredObjectChanged(this, new ValueObjectChangedEventArgs(changeResult));
           }
         }
 

@@ -108,10 +108,10 @@ namespace Vector.CANalyzer.ConfiguredObjects
       {
         // scalar parameter
         case ParameterValueType.pvtFloat:
-          item.VariableType = SymbolVariableType.SymFloat;
+          item.VariableType = SymbolVariableType.SymDWord;
           break;
         case ParameterValueType.pvtDouble:
-          item.VariableType = SymbolVariableType.SymDWord;
+          item.VariableType = SymbolVariableType.SymFloat;
           break;
         case ParameterValueType.pvtInteger:
           item.VariableType = SymbolVariableType.SymSWord;

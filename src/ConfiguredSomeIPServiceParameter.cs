@@ -181,7 +181,6 @@ namespace Vector.CANalyzer.ConfiguredObjects
       AppendQual(tooltip, this.InterfaceName);
       AppendQual(tooltip, m_ConfigEvent.InstanceId.ToString());
       AppendQual(tooltip, m_ConfigEvent.MajorVersion.ToString());
-      AppendQual(tooltip, m_ConfigEvent.InstanceId.ToString());
       AppendQual(tooltip, this.MethodName);
       AppendQual(tooltip, this.ParameterName);
       return tooltip.ToString();

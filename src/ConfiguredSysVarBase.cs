@@ -203,10 +203,9 @@ namespace Vector.CANalyzer.ConfiguredObjects
 				symbolItem.NetworkName = ( objectSysVarPath.Length > 255 ) ? objectSysVarPath.Substring( 0, 255 ) : objectSysVarPath;
 			}
 			symbolItem.EnvVarName = symbolItem.NetworkName;
-			// After the splitting, objectSysVarPath is only the last chunk, so FullName and Name
-			// hold the whole path only when it is 255 characters or shorter.
-			symbolItem.FullName = objectSysVarPath;
-			symbolItem.Name = objectSysVarPath;
+			// FullName and Name hold the whole path, whatever its length.
+			symbolItem.FullName = Path;
+			symbolItem.Name = Path;
 			return symbolItem;
 		}
 
@@ -297,14 +296,9 @@ namespace Vector.CANalyzer.ConfiguredObjects
 					}
 					else
 					{
+						// On the right-qualified form the array index, which GetObjectName
+						// appends, follows the object name before the qualifiers.
 						displayName = GetObjectName();
-						// On the right-qualified form the array index follows the object name
-						// before the qualifiers; GetObjectName already appends it, so an array
-						// variable gets the index twice here.
-						if( IsArraySV )
-						{
-							displayName += GetArrayIndexString();
-						}
 						if( !string.IsNullOrEmpty( vnam2show ) )
 						{
 							displayName += BEFORE_RIGHT_QUAL;

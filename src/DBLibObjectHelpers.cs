@@ -206,7 +206,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
                                                                  frameData, out foundObject, searchFct, context);
                     // Each block below runs only while nothing was found. The order is
                     // name+network, ID+network, name+channel, ID+channel. An ambiguous result
-                    // (above 1) stops the chain with no fallback.
+                    // (above 1) stops the chain with no fallback. A hit reports the qualifier of
+                    // the search that made it.
                     if (foundObjects == 1)
                     {
                         qualificationDepthForChannelOrNetwork = ObjectQualifiers.NetworkName;
@@ -228,10 +229,10 @@ namespace Vector.CANalyzer.ConfiguredObjects
                     {
                         foundObjects = FindUniqueObjectInMatchingDBs(qualificationDepth | ObjectQualifiers.FrameOrPDUName | ObjectQualifiers.ChannelNumber,
                                                                      frameData, out foundObject, searchFct, context);
-                    }
-                    if (foundObjects == 1)
-                    {
-                        qualificationDepthForChannelOrNetwork = ObjectQualifiers.ChannelNumber;
+                        if (foundObjects == 1)
+                        {
+                            qualificationDepthForChannelOrNetwork = ObjectQualifiers.ChannelNumber;
+                        }
                     }
                     if (foundObjects == 0)
                     {
@@ -240,10 +241,10 @@ namespace Vector.CANalyzer.ConfiguredObjects
                             foundObjects = FindUniqueObjectInMatchingDBs(qualificationDepth | ObjectQualifiers.FrameOrPDUID | ObjectQualifiers.ChannelNumber,
                                                                          frameData, out foundObject, searchFct, context);
                         }
-                    }
-                    if (foundObjects == 1)
-                    {
-                        qualificationDepthForChannelOrNetwork = ObjectQualifiers.ChannelNumber;
+                        if (foundObjects == 1)
+                        {
+                            qualificationDepthForChannelOrNetwork = ObjectQualifiers.ChannelNumber;
+                        }
                     }
                 }
                 else
@@ -424,7 +425,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                     }
                     if (!isNodeLessFrame)
                     {
-                        byte sourceAddress = DBLibUtilsJ1939.GetSourceFromId((uint)frameData.mFrameOrPDUId);
+                        byte sourceAddress = DBLibUtilsJ1939.GetSourceFromId((uint)frameOrPDU.ID);
                         // The initial source address 0xFF acts as a wildcard.
                         if (frameData.mSourceAddress != J1939.InitialSourceAddress && frameData.mSourceAddress != sourceAddress)
                         {

@@ -553,8 +553,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
         {
             /* Set client handle not client name (file name) to keep read process compatibility */ 
             INamespace root = SystemVariablesReader.ReadFile(file, mNextClientHandle++);
-            // Registering the same file again overwrites the file entry, while the new root's
-            // entries are added on top of those already in the maps and path trees.
+            // Registering the same file again first removes the entries of its earlier root.
+            RemoveSVDefinitionFile(file);
             mNamespacesByFile[file] = root;
             // The root is added with an empty path, so its variables are keyed by their plain
             // names and its subnamespaces by their own names.
@@ -840,18 +840,22 @@ namespace Vector.CANalyzer.ConfiguredObjects
         /// <returns>1, iff the database was successfully loaded.</returns>
         public int OpenDatabase(string ecuQualifier, string[] paths, string ecuIdentifier, string variantQualifier, string languageCode)
         {
-            // Only an initialized database is stored; a failed open leaves any existing entry for
-            // the qualifier in place and returns 0.
+            // Only an initialized database is stored; a failed open is disposed, leaves any existing
+            // entry for the qualifier in place and returns 0.
             var newEntry = new SymbolAccess(paths, ecuIdentifier, variantQualifier, languageCode);
             if (newEntry.IsInitialized())
             {
-                // Opening with an existing qualifier replaces the stored entry without disposing
-                // the previous one.
+                // Opening with an existing qualifier disposes and replaces the stored entry.
+                if (mDatabases.ContainsKey(ecuQualifier))
+                    mDatabases[ecuQualifier].Dispose();
                 mDatabases[ecuQualifier] = newEntry;
                 return 1;
             }
             else
+            {
+                newEntry.Dispose();
                 return 0;
+            }
         }
 
         /// <summary>
@@ -910,10 +914,11 @@ namespace Vector.CANalyzer.ConfiguredObjects
             {
                 return;
             }
-            // Renaming to a qualifier that is already in use overwrites that entry without
-            // disposing it.
+            // Renaming to a qualifier that is already in use disposes and overwrites that entry.
             SymbolAccess acc = mDatabases[oldQualifier];
             mDatabases.Remove(oldQualifier);
+            if (mDatabases.ContainsKey(newQualifier))
+                mDatabases[newQualifier].Dispose();
             mDatabases[newQualifier] = acc;
 
             // NewQualifier holds the new name only while the change event runs, so handlers can

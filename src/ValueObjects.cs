@@ -160,15 +160,13 @@ namespace Vector.CANalyzer.ConfiguredObjects
 
       if (enumDataType != null)
       {
-        // Elements with neither a 32-bit nor a 64-bit unsigned value take the running index as
-        // their value, counting 0, 1, 2 and so on in declaration order. The counter is not reset
-        // to an element's explicit value, so for values 10, then untyped, the untyped one gets 1,
-        // not 11.
+        // Elements with neither a 32-bit nor a 64-bit unsigned value take the previous element's
+        // value plus one, starting at 0; for values 10, then untyped, the untyped one gets 11.
         long currentValue = 0;
         // initialize our internal structure by entries from a enum (maps names to their integral value)
         foreach (var enumelement in enumDataType.EnumElements)
         {
-          long value = currentValue++;
+          long value = currentValue;
 
           // for pragmatical reasons, ignore that the enum element could specify a signed integral type
           IEnumElementUInt32 enumelement32 = enumelement as IEnumElementUInt32;
@@ -184,6 +182,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
           {
             value = (long)enumelement64.Value;
           }
+          currentValue = value + 1;
 
           // The entry is keyed by Synonym, so enum elements with the same synonym overwrite each
           // other in the name map.

@@ -180,6 +180,7 @@ namespace ConfiguredObjects.Tests
             Assert.Equal(DBChangeResult.NoChange, configured.CheckDBConnection());
             Assert.Equal("temperature", configured.GetObjectName());
             Assert.Equal("Eth/SomeIP Service Parameter", configured.GetItemTypeName());
+            Assert.Equal("Eth1::Body::vehicle::Climate::5::1::TemperatureChanged::temperature", configured.GetFirstTooltipLine());
             IValueObject value = configured.CreateValueObject();
             Assert.Equal(typeof(int), value.ValueType);
             Assert.Equal(new[] { 0.0, 255.0 }, new[] { value.RangeMin, value.RangeMax });
@@ -274,6 +275,29 @@ namespace ConfiguredObjects.Tests
         }
 
         [Fact]
+        public void AJ1939FrameNowSentFromAnotherSourceAddressIsNotFound()
+        {
+            foreach (var name in new[] { "Truck", "Trailer" })
+            {
+                var bus = AddNetwork(new CANBus(name), name, BusType.CAN, name == "Truck" ? 2u : 3u, name);
+                bus.Attributes.Set("ProtocolType", "J1939");
+                var frame = bus.AddFrame(new CANFrame("EngineTemp", 0x98FEEE00u));
+                frame.Attributes.Set("VFrameFormat", 3);
+                frame.AddTxNode(bus.AddNode(new CANNode("Engine")));
+            }
+            string stored = Create<IConfiguredObject>(FrameItem("EngineTemp", "Truck")).GetPersistentString();
+            var changed = new CANBus("Truck");
+            changed.Attributes.Set("ProtocolType", "J1939");
+            var fromBrake = changed.AddFrame(new CANFrame("EngineTemp", 0x98FEEE0Bu));
+            fromBrake.Attributes.Set("VFrameFormat", 3);
+            fromBrake.AddTxNode(changed.AddNode(new CANNode("Brake")));
+            Manager.RemoveNetwork("Truck");
+            Manager.AddNetwork("Truck", changed, new Vector.CANalyzer.DatabaseUtils.AppChannelMapping(BusType.CAN, 2));
+
+            Assert.Equal(DBChangeResult.NotFound, ((IConfiguredObject)Factory.CreateObjectFromPersistentString(stored)).CheckDBConnection());
+        }
+
+        [Fact]
         public void GMLanFramesShowTheSourceIdOfTheirSender()
         {
             var bus = AddNetwork(new CANBus("Chassis"), "Chassis", BusType.CAN, 3, "CAN3");
@@ -354,6 +378,30 @@ namespace ConfiguredObjects.Tests
 
             Assert.Equal(DBChangeResult.NoChange, restored.CheckDBConnection());
             Assert.Equal("Drive", restored.NetworkName);
+            Assert.Equal(ProtocolType.NoVariant, restored.ProtocolType);
+        }
+
+        [Fact]
+        public void ASignalInARenamedFrameFoundByIdInItsNetworkTakesTheNetworksNewChannel()
+        {
+            AddPowertrain();
+            var signal = Create<IConfiguredDBSignal>(SignalItem());
+            signal.SetObjectName("Torque");
+            string stored = signal.GetPersistentString();
+            var renamed = new CANBus("Powertrain");
+            var frame = renamed.AddFrame(new CANFrame("EngineData2", 0x100));
+            frame.AddTxNode(renamed.AddNode(new CANNode("Engine")));
+            frame.AddSignal(new Signal("Torque", RuntimeValueType.INT, 16));
+            Manager.RemoveNetwork("Powertrain");
+            Manager.AddNetwork("Powertrain", renamed, new Vector.CANalyzer.DatabaseUtils.AppChannelMapping(BusType.CAN, 2));
+            Context.SimSetupNetworkNames = new Vector.CANalyzer.DatabaseUtils.SimSetupNetworkNames();
+            Context.SimSetupNetworkNames.Add("CAN1", new ApplicationChannel(2, BusType.CAN));
+
+            var restored = (IConfiguredDBSignal)Factory.CreateObjectFromPersistentString(stored);
+
+            Assert.Equal(DBChangeResult.NoChange, restored.CheckDBConnection());
+            Assert.Equal("EngineData2", restored.MessageName);
+            Assert.Equal("CAN1", restored.NetworkName);
         }
 
         [Fact]

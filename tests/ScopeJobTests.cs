@@ -120,6 +120,7 @@ namespace ConfiguredObjects.Tests
 
             Assert.Equal("Pos.x //Sysvar::Vehicle", SysVar("Vehicle::Pos.x").GetNameForDisplay(NameDisplayType.MoreObjectInfo));
             Assert.Equal("Speed //Sysvar::Vehicle", SysVar("Vehicle::Speed").GetNameForDisplay(NameDisplayType.MoreObjectInfo));
+            Assert.Equal("History.Latest //Vehicle", SysVar("Vehicle::History", arrayIndex: (int)SysVarIndex.LastSequenceElement).GetNameForDisplay(NameDisplayType.Custom));
         }
 
         [Fact]
@@ -243,6 +244,7 @@ namespace ConfiguredObjects.Tests
             Assert.Equal("Redline", value.ValueTable.GetDescription(9000));
             Assert.True(maxRpm.Equals(Restore(maxRpm)));
             Assert.True(maxRpm.Equals(Create<IConfiguredObject>(maxRpm.GetSymbolicData())));
+            Assert.Equal(SymbolVariableType.SymDWord, maxRpm.GetSymbolicData().VariableType);
         }
 
         [Fact]
@@ -359,6 +361,9 @@ namespace ConfiguredObjects.Tests
             parameterItem.ID = (int)SymbolItemPrimitiveType.PositiveResponse;
             var dtcItem = DiagItem(SymbolItemType.DiagnosticTroubleCode);
             dtcItem.NodeName = "P0100";
+            var dtcDataItem = DiagItem(SymbolItemType.DiagnosticTroubleCodeParameter);
+            dtcDataItem.MessageName = "P0100";
+            dtcDataItem.Name = "Temperature";
 
             var ecu = Create<IConfiguredObject>(DiagItem(SymbolItemType.DiagnosticEcu));
             var service = Create<IConfiguredObject>(DiagItem(SymbolItemType.DiagnosticService));
@@ -373,6 +378,8 @@ namespace ConfiguredObjects.Tests
             Assert.Equal("Low", value.ValueTable.GetDescription(1));
             Assert.True(parameter.Equals(Restore(parameter)));
             Assert.True(dtc.Equals(Restore(dtc)));
+            var dtcData = Create<IConfiguredValueObject>(dtcDataItem);
+            Assert.True(dtcData.Equals((IConfiguredValueObject)Restore(dtcData)));
         }
 
         [Fact]
