@@ -458,7 +458,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			{
 				primitiveStringWithInfo = string.Empty;
 			}
-			int num = primitiveStringWithInfo.IndexOf('=');
+			int num = primitiveStringWithInfo.IndexOf(csPrimitiveInfoSeparator);
 			if (num < 0)
 			{
 				this.mPrimitive = primitiveStringWithInfo;
@@ -481,7 +481,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			{
 				return this.mPrimitive;
 			}
-			return this.mPrimitive + '=' + this.mPrimitiveSelector;
+			return this.mPrimitive + csPrimitiveInfoSeparator + this.mPrimitiveSelector;
 		}
 
 		protected string DisplayPrimitive()
@@ -682,7 +682,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 		protected string GetPersistentStringInternal(string tag)
 		{
 			PersistentDataWrite persistentDataWrite = new PersistentDataWrite();
-			persistentDataWrite.BeginObject(tag, 3);
+			persistentDataWrite.BeginObject(tag, PERSISTENCY_VERSION);
 			persistentDataWrite.AddPersValue((int)this.mType);
 			persistentDataWrite.AddPersValue(this.mEcu);
 			switch (this.mType)
@@ -867,12 +867,12 @@ namespace Vector.CANalyzer.ConfiguredObjects
 				if (symbolAccess.GetParameterName(this.Service, this.ComputePrimitiveInfo(), this.Parameter) == null)
 				{
 					// A parameter that is missing from a positive response is still accepted if
-					// any primitive with type 2 for the service lists it.
+					// any negative response primitive of the service lists it.
 					if (!this.IsPositiveResponse)
 					{
 						return DBChangeResult.NotFound;
 					}
-					string[] primitivesForParameter = symbolAccess.GetPrimitivesForParameter(this.Service, 2, this.Parameter);
+					string[] primitivesForParameter = symbolAccess.GetPrimitivesForParameter(this.Service, (int)SymbolItemPrimitiveType.NegativeResponse, this.Parameter);
 					if (primitivesForParameter == null || primitivesForParameter.Length == 0)
 					{
 						return DBChangeResult.NotFound;

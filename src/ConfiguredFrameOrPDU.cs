@@ -348,14 +348,14 @@ namespace Vector.CANalyzer.ConfiguredObjects
         }
         else
         {
-          // With bus type but no database qualifier, the search is repeated without the flag with
-          // value 2 to see whether the network alone resolves the frame; anything but one hit
+          // With bus type but no database qualifier, the search is repeated without the bus type
+          // flag to see whether the network alone resolves the frame; anything but one hit
           // forces the network into the name.
           if (((this.mQualificationDepth & ObjectQualifiers.BusType) != 0) && ((this.mQualificationDepth & ObjectQualifiers.DBName) == 0))
           {
             // Determine whether the network is not qualified because it is unique, there might be a more exact match in a
             // database that isn't loaded though.
-            ObjectQualifiers qualificationDepthForSearch = this.mQualificationDepth & ~(ObjectQualifiers)2;
+            ObjectQualifiers qualificationDepthForSearch = this.mQualificationDepth & ~ObjectQualifiers.BusType;
             var helper = DatabaseHelpers.DBLibManager(this.Context);
             int nrOfNetworks;
             IFrameOrPDU ignoreFrame;

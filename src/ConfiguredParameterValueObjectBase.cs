@@ -187,24 +187,24 @@ namespace Vector.CANalyzer.ConfiguredObjects
       switch (item.VariableType)
       {
         case SymbolVariableType.SymInvalid:
-          item.ID = 0;
+          item.ID = (int)SymbolVariableType.SymInvalid;
           break;
         case SymbolVariableType.SymDWord:
-          item.ID = 1;
+          item.ID = (int)SymbolVariableType.SymDWord;
           break;
         case SymbolVariableType.SymFloat:
-          item.ID = 2;
+          item.ID = (int)SymbolVariableType.SymFloat;
           break;
         case SymbolVariableType.SymSWord:
-          item.ID = 3;
+          item.ID = (int)SymbolVariableType.SymSWord;
           break;
 
         case SymbolVariableType.SymWord:
-          item.ID = 4;
+          item.ID = (int)SymbolVariableType.SymWord;
           break;
 
         case SymbolVariableType.SymInt64:
-          item.ID = 6;
+          item.ID = (int)SymbolVariableType.SymInt64;
           break;
 
         // Variable types without a case keep ID 0, which InitializeSSI set.

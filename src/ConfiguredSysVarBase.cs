@@ -163,20 +163,20 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			switch( type )
 			{
 				case SVDataType.Undefined:	symbolItem.ID = (int) SymbolVariableType.e_UNKNOWN; symbolItem.VariableType = SymbolVariableType.e_UNKNOWN;	break;
-				case SVDataType.Double:		symbolItem.ID = 1; symbolItem.VariableType = SymbolVariableType.e_REAL;	break;
-				case SVDataType.Int64:		symbolItem.ID = 2; symbolItem.VariableType = SymbolVariableType.e_INTEGER; break;
+				case SVDataType.Double:		symbolItem.ID = (int) SymbolVariableType.e_REAL; symbolItem.VariableType = SymbolVariableType.e_REAL;	break;
+				case SVDataType.Int64:		symbolItem.ID = (int) SymbolVariableType.e_INTEGER; symbolItem.VariableType = SymbolVariableType.e_INTEGER; break;
 				case SVDataType.String:		symbolItem.ID = (int) SymbolVariableType.e_STRING; symbolItem.VariableType = SymbolVariableType.e_STRING; break;
-				case SVDataType.DoubleArray: symbolItem.ID = 4; symbolItem.VariableType = SymbolVariableType.e_REAL_ARR;break;
+				case SVDataType.DoubleArray: symbolItem.ID = (int) SymbolVariableType.e_REAL_ARR; symbolItem.VariableType = SymbolVariableType.e_REAL_ARR;break;
 				case SVDataType.IntegerArray: symbolItem.ID = (int) SymbolVariableType.e_INTEGER_ARR; symbolItem.VariableType = SymbolVariableType.e_INTEGER_ARR; break;
-				case SVDataType.DataBuffer:	symbolItem.ID = 7; symbolItem.VariableType = SymbolVariableType.e_DATA; break;
-				case SVDataType.Binary:		symbolItem.ID = 6; symbolItem.VariableType = SymbolVariableType.e_ANYTYPE; break;
-				case SVDataType.Struct:	symbolItem.ID = 98; symbolItem.VariableType = SymbolVariableType.e_STRUCT; break;
-				case SVDataType.GenericArray:	symbolItem.ID = 99; symbolItem.VariableType = SymbolVariableType.e_GENERIC_ARR; break;
+				case SVDataType.DataBuffer:	symbolItem.ID = (int) SymbolVariableType.e_DATA; symbolItem.VariableType = SymbolVariableType.e_DATA; break;
+				case SVDataType.Binary:		symbolItem.ID = (int) SymbolVariableType.e_ANYTYPE; symbolItem.VariableType = SymbolVariableType.e_ANYTYPE; break;
+				case SVDataType.Struct:	symbolItem.ID = (int) SymbolVariableType.e_STRUCT; symbolItem.VariableType = SymbolVariableType.e_STRUCT; break;
+				case SVDataType.GenericArray:	symbolItem.ID = (int) SymbolVariableType.e_GENERIC_ARR; symbolItem.VariableType = SymbolVariableType.e_GENERIC_ARR; break;
 				default:					symbolItem.ID = (int) SymbolVariableType.e_UNKNOWN; break;
 			}
-			// Item type 9 marks the entry as a system variable symbol; the namespace class uses 12
-			// for namespaces.
-			symbolItem.ItemType = ( SymbolItemType ) 9; // new  interface SYMBOLICNAME_SYSVAR;
+			// The item type marks the entry as a system variable symbol; the namespace class uses
+			// SysVarNamespace for namespaces.
+			symbolItem.ItemType = SymbolItemType.SysVar; // new  interface SYMBOLICNAME_SYSVAR;
 			symbolItem.DatabaseName = symbolItem.MessageName = symbolItem.NodeName = symbolItem.NetworkName = symbolItem.SignalName = string.Empty;
 			// The path is spread over fields of at most 255 characters in the order DatabaseName,
 			// NodeName, MessageName, SignalName, NetworkName. A 600-character path fills
@@ -481,8 +481,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
 
 		private string GetArrayIndexString()
 		{
-			// -2 selects the latest value instead of a fixed element.
-			if( mArrayIndex == -2 )
+			// The last sequence element selects the latest value instead of a fixed element.
+			if( mArrayIndex == (int) SysVarIndex.LastSequenceElement )
 			{
 				return ".Latest";
 			}

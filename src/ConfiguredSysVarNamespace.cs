@@ -196,11 +196,11 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			// always hold the complete path.
 			symbolItem.FullName = objectSysVarPath;
 			symbolItem.Name = objectSysVarPath;
-			// Namespaces have no bus or array index, so bus type and ID are 0; item type 12 marks
+			// Namespaces have no bus or array index, so bus type and ID are 0; the item type marks
 			// a namespace.
-			symbolItem.BusType = (BusType) 0;
+			symbolItem.BusType = BusType.None;
 			symbolItem.ID = 0;
-			symbolItem.ItemType = ( SymbolItemType ) 12;
+			symbolItem.ItemType = SymbolItemType.SysVarNamespace;
 			symbolItem.DatabaseName = symbolItem.MessageName = symbolItem.NodeName = symbolItem.NetworkName = symbolItem.SignalName = string.Empty;
 			// The path is spread over 255-character fields in the same order as for variables:
 			// DatabaseName, NodeName, MessageName, SignalName, NetworkName.

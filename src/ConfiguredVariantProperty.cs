@@ -202,9 +202,9 @@ namespace Vector.CANalyzer.ConfiguredObjects
                     FullQualifiedName = name;
                 }
                 CurrentState = DoCheckDBConnection();
-                // A state of 0 is reported as Changed, so that listeners are notified of the
+                // NoChange is reported as Changed, so that listeners are notified of the
                 // rename even when the check itself reports no change.
-                DBChangeResult newState = CurrentState == 0 ? DBChangeResult.Changed : CurrentState;
+                DBChangeResult newState = CurrentState == DBChangeResult.NoChange ? DBChangeResult.Changed : CurrentState;
                 FireValueObjectChange(newState);
             }
         }

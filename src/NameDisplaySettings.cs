@@ -113,9 +113,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
 
         public void ResetToDefaults()
         {
-            // 27 must match the array length in SettingsByType and the number of
-            // ObjectTypeForNameDisplay values.
-            for (int objectType = 0; objectType < 27; objectType++)
+            // Every object type before NrOfObjectTypes has a slot in the arrays of SettingsByType.
+            for (int objectType = 0; objectType < (int)ObjectTypeForNameDisplay.NrOfObjectTypes; objectType++)
             {
                 SetDefaults((ObjectTypeForNameDisplay)objectType);
             }
@@ -128,7 +127,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         public class SettingsByType<T> : ISerializable where T : struct
         {
             #region Private Variables
-            private readonly T[] mSettings = new T[27];
+            private readonly T[] mSettings = new T[(int)ObjectTypeForNameDisplay.NrOfObjectTypes];
             private readonly int mTag;
             private readonly bool mIsFlagsEnum;
             #endregion
@@ -214,8 +213,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
                     mIsFlagsEnum = false;
                 }
                 int numberOfTypesInStorage = info.GetInt32("NrOfTypes");
-                // Stored data may hold fewer types than 27. Missing entries get defaults, and
-                // stored entries beyond 27 are ignored.
+                // Stored data may hold fewer types than NrOfObjectTypes. Missing entries get
+                // defaults, and stored entries beyond it are ignored.
                 for (int i = 0; i < mSettings.Length; ++i)
                 {
                     if (i < numberOfTypesInStorage)

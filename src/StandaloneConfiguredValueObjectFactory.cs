@@ -50,7 +50,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         return new ConfiguredTraceItemObject(persStr); } },
         {ConfiguredValueTableEntry.PERSISTENCY_TAG, (persStr) =>{
         return new ConfiguredValueTableEntry(persStr); } },
-        {"Waveform", (persStr ) =>{
+        {ConfiguredWaveform.PERSISTENCY_TAG, (persStr ) =>{
         return  new ConfiguredWaveform(persStr); } },
       };
     public IList<IConfiguredValueObject> CreateValueObjects(SymbolSelectionItem symbolData)
