@@ -538,7 +538,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             // and bus type.
             if (channel)
             {
-                mNetworkName = context.SimSetupNetworkNames.GetSimSetupNetworkName(new ApplicationChannel((uint)mChannelNumber, mBusType));
+                mNetworkName = context.SimSetupNetworkNames.GetSimSetupNetworkName(new ApplicationChannel(mChannelNumber, mBusType));
                 return;
             }
             // Unqualified objects are re-resolved from the database network, unless the channel is

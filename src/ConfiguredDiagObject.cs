@@ -57,7 +57,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			}
 		};
 
-		private static readonly Dictionary<DiagnosticObjectType, SymbolItemType> sDiagToSymbolType = sSymbolToDiagType.ToDictionary((KeyValuePair<SymbolItemType, DiagnosticObjectType> x) => x.Value, (KeyValuePair<SymbolItemType, DiagnosticObjectType> x) => x.Key);
+		private static readonly Dictionary<DiagnosticObjectType, SymbolItemType> sDiagToSymbolType = sSymbolToDiagType.ToDictionary(x => x.Value, x => x.Key);
 
 		private DiagnosticObjectType mType;
 
@@ -725,8 +725,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
 		protected void FillDataFromPersistentString(string persistentString, string tag)
 		{
 			PersistentDataRead persistentDataRead = new PersistentDataRead(persistentString);
-			int num = default(int);
-			persistentDataRead.BeginObject(tag, out num);
+			int version;
+			persistentDataRead.BeginObject(tag, out version);
 			persistentDataRead.GetPersValue<DiagnosticObjectType>(out this.mType);
 			persistentDataRead.GetPersValue(out this.mEcu);
 			switch (this.mType)
@@ -762,11 +762,11 @@ namespace Vector.CANalyzer.ConfiguredObjects
 				persistentDataRead.GetPersValue(out this.mPrimitiveType);
 			}
 			// Older strings lack trailing fields, which then keep their default values.
-			if (num >= 2)
+			if (version >= 2)
 			{
 				persistentDataRead.GetPersValue(out this.mPrimitiveSelector);
 			}
-			if (num >= 3 && this.mType != DiagnosticObjectType.Ecu)
+			if (version >= 3 && this.mType != DiagnosticObjectType.Ecu)
 			{
 				persistentDataRead.GetPersValue(out this.mVariant);
 			}

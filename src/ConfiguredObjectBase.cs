@@ -48,7 +48,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             do
             {
               compare = previous;
-              EventHandler<ConfiguredObjectChangedEventArgs> temp = (EventHandler<ConfiguredObjectChangedEventArgs>)(object)Delegate.Combine(compare, value);
+              EventHandler<ConfiguredObjectChangedEventArgs> temp = (EventHandler<ConfiguredObjectChangedEventArgs>)Delegate.Combine(compare, value);
               previous = System.Threading.Interlocked.CompareExchange<EventHandler<ConfiguredObjectChangedEventArgs>>(ref m_configuredObjectChanged, temp, compare);
             } while (previous != compare);
           }
@@ -61,7 +61,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             do
             {
               compare = previous;
-              EventHandler<ConfiguredObjectChangedEventArgs> temp = (EventHandler<ConfiguredObjectChangedEventArgs>)(object)Delegate.Remove(compare, value);
+              EventHandler<ConfiguredObjectChangedEventArgs> temp = (EventHandler<ConfiguredObjectChangedEventArgs>)Delegate.Remove(compare, value);
               previous = System.Threading.Interlocked.CompareExchange<EventHandler<ConfiguredObjectChangedEventArgs>>(ref m_configuredObjectChanged, temp, compare);
             } while (previous != compare);
           }
@@ -201,8 +201,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             {
                 return DoGetFirstTooltipLine();
             }
-            string secondLine = DoGetSecondTooltipLine();
-            return secondLine;
+            return DoGetSecondTooltipLine();
         }
 
       /// <summary>

@@ -153,8 +153,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             }
             else
             {
-              string tempObjectName = ObjectName;
-              ret = tempObjectName;
+              ret = ObjectName;
               ret += ConfiguredObjectBase.BEFORE_RIGHT_QUAL;
               ret += sysVarTokenStr;
 
@@ -203,16 +202,15 @@ namespace Vector.CANalyzer.ConfiguredObjects
       }
       else
       {
-        string tempObjectName = ObjectName;
-        string ret = tempObjectName;
+        string ret = ObjectName;
         // When the unique name equals the object name it has no qualifier, so nothing is appended.
-        if (UniqueName != tempObjectName)
+        if (UniqueName != ObjectName)
         {
           ret += ConfiguredObjectBase.BEFORE_RIGHT_QUAL;
           // Cuts the object name and the two-character separator off the end of the unique name,
           // leaving only its leading qualification. This assumes the unique name ends with
           // separator plus object name; a shorter unique name would make Substring throw.
-          ret += UniqueName.Substring(0, UniqueName.Length - tempObjectName.Length - 2);
+          ret += UniqueName.Substring(0, UniqueName.Length - ObjectName.Length - 2);
         }
         return ret;
       }

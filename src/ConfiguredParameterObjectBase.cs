@@ -113,7 +113,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
       if (otherParam == null)
         return false;
 
-      return ConfiguredParameterHelper.Equals(this, otherParam) && this.ParameterType == (other as ConfiguredParameterObjectBase).ParameterType;
+      return ConfiguredParameterHelper.Equals(this, otherParam) && this.ParameterType == otherParam.ParameterType;
     }
 
     public override int GetHashCode()

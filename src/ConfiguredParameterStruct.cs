@@ -65,7 +65,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
       // Uses the selectors of the first member that has any; the result is null when nothing is
       // resolved or no member has selectors.
       get { return
-          mParamObject != null ? mParamObject.Parameters.Cast<IParameter>().Where(item => item.Selectors != null).Select(item => item.Selectors).FirstOrDefault() : null; ; }
+          mParamObject != null ? mParamObject.Parameters.Cast<IParameter>().Where(item => item.Selectors != null).Select(item => item.Selectors).FirstOrDefault() : null; }
     }
 
     public override Boolean IsMultiRecord

@@ -213,7 +213,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
       }
       // The low 16 bits hold the variable type code and the bits from 16 upward hold the parameter
       // symbol type. For example, SymDWord (1) with symbol type 5 gives 1 | (5 << 16) = 327681.
-      item.ID = item.ID | ((int)item.ParamSymbolType << (int)16);
+      item.ID = item.ID | ((int)item.ParamSymbolType << 16);
 
       return item;
     }

@@ -305,8 +305,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
       get
       {
         // This type always returns SomeIP, so the Signal branch is never taken here.
-        ProtocolType prot = this.ProtocolType;
-        if (prot == ProtocolType.SomeIP)
+        if (this.ProtocolType == ProtocolType.SomeIP)
         {
           return ObjectTypeForNameDisplay.ServiceParameter;
         }

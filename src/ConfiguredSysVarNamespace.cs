@@ -73,8 +73,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 		{
 			// A namespace exists only if the manager can still resolve the path; the result is
 			// either NotFound or NoChange.
-			DBChangeResult result = ( Namespace == null ) ? DBChangeResult.NotFound : DBChangeResult.NoChange;
-			return result;
+			return ( Namespace == null ) ? DBChangeResult.NotFound : DBChangeResult.NoChange;
 		}
 
 		public string Path

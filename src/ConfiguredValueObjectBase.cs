@@ -36,7 +36,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             do
             {
               compare = previous;
-              EventHandler<ValueObjectChangedEventArgs> temp = (EventHandler<ValueObjectChangedEventArgs>)(object)Delegate.Combine(compare, value);
+              EventHandler<ValueObjectChangedEventArgs> temp = (EventHandler<ValueObjectChangedEventArgs>)Delegate.Combine(compare, value);
               previous = System.Threading.Interlocked.CompareExchange<EventHandler<ValueObjectChangedEventArgs>>(ref m_valueObjectChanged, temp, compare);
             } while (previous != compare);
           }
@@ -47,7 +47,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             do
             {
               compare = previous;
-              EventHandler<ValueObjectChangedEventArgs> temp = (EventHandler<ValueObjectChangedEventArgs>)(object)Delegate.Remove(compare, value);
+              EventHandler<ValueObjectChangedEventArgs> temp = (EventHandler<ValueObjectChangedEventArgs>)Delegate.Remove(compare, value);
               previous = System.Threading.Interlocked.CompareExchange<EventHandler<ValueObjectChangedEventArgs>>(ref m_valueObjectChanged, temp, compare);
             } while (previous != compare);
           }

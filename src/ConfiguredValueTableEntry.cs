@@ -12,7 +12,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
     /// value object (signal, variable etc.) that owns the table. The entry is looked up again by
     /// description whenever the connection is checked.
     /// </summary>
-    [Serializable, Versionable((ushort)1, (ushort)0, (ushort)0)]
+    [Serializable, Versionable(1, 0, 0)]
     internal class ConfiguredValueTableEntry: ConfiguredValueObjectBase, IConfiguredValueTableEntry
     {
         #region Fields
@@ -302,8 +302,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             {
                 return null;
             }
-            string result = mDescription;
-            return result;
+            return mDescription;
         }
 
         protected override void OnContextChanging()

@@ -12,7 +12,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
     /// Configured variant property, kept by its fully qualified name and resolved against the
     /// parameter scope of the current context.
     /// </summary>
-    [Serializable, Versionable((ushort)1, (ushort)0, (ushort)0)]
+    [Serializable, Versionable(1, 0, 0)]
     internal class ConfiguredVariantProperty : ConfiguredValueObjectBase,
                                                IParameterScopeChangeClient,
                                                IEventProxyClient,

@@ -319,7 +319,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 
             if (scope != null)
             {
-                mWaveformObject = scope.Waveforms.GetWaveformByFullyQualifiedName(FullQualifiedName);;
+                mWaveformObject = scope.Waveforms.GetWaveformByFullyQualifiedName(FullQualifiedName);
             }
 
             if (mWaveformObject != null)

@@ -126,7 +126,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                 else if ((depth & ObjectQualifiers.ChannelNumber) != 0)
                 {
                     // We should search for a channel number, so search for a bus type instead of supplied network
-                    applicationChannel = new ApplicationChannel((uint)frameData.mChannelNumber, frameData.mBusType);
+                    applicationChannel = new ApplicationChannel(frameData.mChannelNumber, frameData.mBusType);
                 }
                 else
                 {
@@ -425,7 +425,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                     }
                     if (!isNodeLessFrame)
                     {
-                        byte sourceAddress = DBLibUtilsJ1939.GetSourceFromId((uint)frameOrPDU.ID);
+                        byte sourceAddress = DBLibUtilsJ1939.GetSourceFromId(frameOrPDU.ID);
                         // The initial source address 0xFF acts as a wildcard.
                         if (frameData.mSourceAddress != J1939.InitialSourceAddress && frameData.mSourceAddress != sourceAddress)
                         {

@@ -305,8 +305,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             else
             {
                 // An empty or null qualifier refers to the whole field.
-                IDataTypeDeclaration dataTypeDecl = field;
-                retDataTypeDecl = dataTypeDecl;
+                retDataTypeDecl = field;
                 return true;
             }
             return false;

@@ -274,7 +274,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         {
             UInt32 serviceID = 0;
             // The widths add up to 16+8+1+2+2+3 = 32, which fills the UInt32 exactly.
-            int offset = 0; ;
+            int offset = 0;
 
             SetNextBitField(ref serviceID, mInstanceId, ref offset, 16);
             SetNextBitField(ref serviceID, mMajorVersion, ref offset, 8);

@@ -130,8 +130,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             return new ConfiguredSysVarMember(baseNS, baseName.Substring(0, idxMemberSeparator),
               (baseName[idxMemberSeparator] == '[') ? baseName.Substring(idxMemberSeparator) : baseName.Substring(idxMemberSeparator + 1), busType, svHandling);
         case SymbolItemType.SysVarNamespace:
-          string nameSpace = symbolData.FullName;
-          return new ConfiguredSysVarNamespace(nameSpace, false);
+          return new ConfiguredSysVarNamespace(symbolData.FullName, false);
         case SymbolItemType.Signal:
           return new ConfiguredSignal(symbolData);
         case SymbolItemType.Message:

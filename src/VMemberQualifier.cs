@@ -154,7 +154,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             }
 
             //check for correct parsing
-            for (Int32 i = 0; i < (Int32)this.mMemberParts.Count; i++)
+            for (Int32 i = 0; i < this.mMemberParts.Count; i++)
             {
                 if (String.IsNullOrEmpty(this.mMemberParts[i].mDesignator))
                 {

@@ -1501,8 +1501,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         }
 
         // OrderBy is a stable sort, so entries with equal values keep the source order.
-        var q = list.OrderBy( e => e.MinValue ).ToList();
-        return new ValueTable( q );
+        return new ValueTable( list.OrderBy( e => e.MinValue ).ToList() );
       }
 
       return null;
