@@ -404,14 +404,14 @@ namespace Vector.CANalyzer.ConfiguredObjects
         /// <summary>
         /// Construction based on a complete FlexRay frame Id. 
         /// </summary>
-        /// <param name="lookup">The complete Id</param>
+        /// <param name="frameId">The complete Id</param>
         /// <remarks>The complete Id is divided into its attributes upon construction.</remarks>
-        public FrFrameId( int lookup)
+        public FrFrameId( int frameId)
             : this()
         {
             // The bits are read as unsigned so that the shifts below fill with zeros even for
             // negative input.
-            uint id = unchecked( (uint) lookup);
+            uint id = unchecked( (uint) frameId);
             // Splits the id into SlotId (low 16 bits), BaseCycle (6 bits from bit 16), ChannelMask
             // (2 bits from bit 22) and CycleRep (bit 24 and up). For example, 0x01C5000A gives
             // SlotId 10, BaseCycle 5, ChannelMask 3 and CycleRep 1.

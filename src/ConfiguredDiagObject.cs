@@ -389,7 +389,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
 		/// </summary>
 		protected override string DoGetNameForDisplay(NameDisplayType displayType, NameQualificationPosition qualificationPos, QualifiersForNameDisplay qualifiers)
 		{
-			string text = "";
+			string displayName = "";
 			QualifiersForNameDisplay qualifiersForNameDisplay = QualifiersForNameDisplay.None;
 			switch (displayType)
 			{
@@ -425,27 +425,27 @@ namespace Vector.CANalyzer.ConfiguredObjects
 				}
 				break;
 			}
-			ConfiguredObjectBase.AddQualifier(ref text, ConfiguredDiagObject.DiagPrefix, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagPrefix);
-			ConfiguredObjectBase.AddQualifier(ref text, this.Ecu, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagEcu);
-			ConfiguredObjectBase.AddQualifier(ref text, this.Variant, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagVariant);
+			ConfiguredObjectBase.AddQualifier(ref displayName, ConfiguredDiagObject.DiagPrefix, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagPrefix);
+			ConfiguredObjectBase.AddQualifier(ref displayName, this.Ecu, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagEcu);
+			ConfiguredObjectBase.AddQualifier(ref displayName, this.Variant, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagVariant);
 			// Class and service qualifiers apply only to non-DTC items, and the DTC code qualifier
 			// only to DTC items, so a fixed qualifier set never mixes the two field groups.
 			if (!this.IsDtcOrData)
 			{
-				ConfiguredObjectBase.AddQualifier(ref text, this.Class, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagClass);
-				ConfiguredObjectBase.AddQualifier(ref text, this.Service, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagService);
+				ConfiguredObjectBase.AddQualifier(ref displayName, this.Class, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagClass);
+				ConfiguredObjectBase.AddQualifier(ref displayName, this.Service, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagService);
 			}
-			ConfiguredObjectBase.AddQualifier(ref text, this.DisplayPrimitive(), qualifiersForNameDisplay & QualifiersForNameDisplay.DiagPrimitive);
+			ConfiguredObjectBase.AddQualifier(ref displayName, this.DisplayPrimitive(), qualifiersForNameDisplay & QualifiersForNameDisplay.DiagPrimitive);
 			if (this.IsDtcOrData)
 			{
-				ConfiguredObjectBase.AddQualifier(ref text, this.DtcCode, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagDtc);
+				ConfiguredObjectBase.AddQualifier(ref displayName, this.DtcCode, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagDtc);
 			}
-			ConfiguredObjectBase.AddQualifier(ref text, this.Parameter, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagParameter);
+			ConfiguredObjectBase.AddQualifier(ref displayName, this.Parameter, qualifiersForNameDisplay & QualifiersForNameDisplay.DiagParameter);
 			if (displayType != NameDisplayType.Custom)
 			{
-				base.AddObjectName(qualificationPos, ref text, this.GetObjectName());
+				base.AddObjectName(qualificationPos, ref displayName, this.GetObjectName());
 			}
-			return text;
+			return displayName;
 		}
 
 		/// <summary>
@@ -458,16 +458,16 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			{
 				primitiveStringWithInfo = string.Empty;
 			}
-			int num = primitiveStringWithInfo.IndexOf(csPrimitiveInfoSeparator);
-			if (num < 0)
+			int separatorIndex = primitiveStringWithInfo.IndexOf(csPrimitiveInfoSeparator);
+			if (separatorIndex < 0)
 			{
 				this.mPrimitive = primitiveStringWithInfo;
 				this.mPrimitiveSelector = "";
 			}
 			else
 			{
-				this.mPrimitive = primitiveStringWithInfo.Substring(0, num);
-				this.mPrimitiveSelector = primitiveStringWithInfo.Substring(num + 1);
+				this.mPrimitive = primitiveStringWithInfo.Substring(0, separatorIndex);
+				this.mPrimitiveSelector = primitiveStringWithInfo.Substring(separatorIndex + 1);
 			}
 		}
 
@@ -583,14 +583,14 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			// result stores 0.
 			if (this.IsDtcOrData)
 			{
-				int dTCCode = SymbolAccess.GetDTCCode(this.DtcCode);
-				this.mDtc = ((dTCCode > 0) ? dTCCode : 0);
+				int dtc = SymbolAccess.GetDTCCode(this.DtcCode);
+				this.mDtc = ((dtc > 0) ? dtc : 0);
 			}
 			this.DiagnosticsDescriptionsChanged();
 			// A found item still reports Changed, because the name did change; NotFound is passed
 			// through unchanged.
-			DBChangeResult dBChangeResult = (this.CurrentState == DBChangeResult.NoChange) ? DBChangeResult.Changed : this.CurrentState;
-			base.FireConfiguredObjectChange(dBChangeResult);
+			DBChangeResult changeResult = (this.CurrentState == DBChangeResult.NoChange) ? DBChangeResult.Changed : this.CurrentState;
+			base.FireConfiguredObjectChange(changeResult);
 		}
 
 		public ConfiguredDiagObject()
@@ -633,10 +633,10 @@ namespace Vector.CANalyzer.ConfiguredObjects
 			if (this.IsDtcOrData)
 			{
 				this.mDtc = symbolData.ID;
-				int dTCCode = SymbolAccess.GetDTCCode(this.mDtcCode);
-				if (dTCCode > 0)
+				int dtc = SymbolAccess.GetDTCCode(this.mDtcCode);
+				if (dtc > 0)
 				{
-					this.mDtc = dTCCode;
+					this.mDtc = dtc;
 				}
 			}
 			// A parameter without a primitive takes the first primitive the loaded description

@@ -281,8 +281,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
         IdentifyNode();
         // A successful lookup reports NoChange. Renaming is still a change, so listeners get
         // Changed. NotFound is passed on as it is.
-        DBChangeResult currentState = (CurrentState == DBChangeResult.NoChange) ? DBChangeResult.Changed : CurrentState;
-        FireConfiguredObjectChange(currentState);
+        DBChangeResult change = (CurrentState == DBChangeResult.NoChange) ? DBChangeResult.Changed : CurrentState;
+        FireConfiguredObjectChange(change);
       }
     }
     #endregion
@@ -360,8 +360,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
         objectChanged = objectChanged || !previousNodeData.Equals(mNodeData);
         objectChanged = objectChanged || !(previousState == CurrentState);
       }
-      DBChangeResult currentState = objectChanged ? DBChangeResult.Changed : CurrentState;
-      FireConfiguredObjectChange(currentState);
+      DBChangeResult change = objectChanged ? DBChangeResult.Changed : CurrentState;
+      FireConfiguredObjectChange(change);
     }
 
     #endregion IDBPriorChangeClient Implementation
@@ -470,7 +470,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
     {
       foundNode = null;
       int count = 0;
-      INode duplicate = null;
+      INode firstNode = null;
       AppChannelMapping mapping = DatabaseHelpers.DBLibManager(Context).GetAppChannelMapping(dbNetwork);
       // Channels are checked from 1 up to, but not including, MAX_CHANNEL_NR.
       for (ushort channel = 1; channel < DBLibObjectHelpers.MAX_CHANNEL_NR; channel++)
@@ -482,13 +482,13 @@ namespace Vector.CANalyzer.ConfiguredObjects
             if (node.Name == mNodeData.mNodeName)
             {
               if (++count == 1)
-                duplicate = node;
+                firstNode = node;
             }
           }
         }
       }
       if (count == 1)
-        foundNode = duplicate;
+        foundNode = firstNode;
       return count;
     }
     #endregion

@@ -141,8 +141,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
         CurrentState = DoCheckDBConnection();
         // A rename is always reported, at least as Changed, even when the new target's state is
         // unchanged.
-        DBChangeResult reg = (CurrentState == DBChangeResult.NoChange) ? DBChangeResult.Changed : CurrentState;
-        FireConfiguredObjectChange(reg);
+        DBChangeResult change = (CurrentState == DBChangeResult.NoChange) ? DBChangeResult.Changed : CurrentState;
+        FireConfiguredObjectChange(change);
       }
     }
 

@@ -295,8 +295,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
         CurrentState = DoCheckDBConnection();
         // After a rename, an unchanged lookup result is still reported as Changed, because the
         // referenced name is different.
-        DBChangeResult reg = (CurrentState == DBChangeResult.NoChange) ? DBChangeResult.Changed : CurrentState;
-        FireValueObjectChange(reg);
+        DBChangeResult change = (CurrentState == DBChangeResult.NoChange) ? DBChangeResult.Changed : CurrentState;
+        FireValueObjectChange(change);
       }
     }
   }

@@ -204,8 +204,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
                 CurrentState = DoCheckDBConnection();
                 // NoChange is reported as Changed, so that listeners are notified of the
                 // rename even when the check itself reports no change.
-                DBChangeResult newState = CurrentState == DBChangeResult.NoChange ? DBChangeResult.Changed : CurrentState;
-                FireValueObjectChange(newState);
+                DBChangeResult change = CurrentState == DBChangeResult.NoChange ? DBChangeResult.Changed : CurrentState;
+                FireValueObjectChange(change);
             }
         }
   

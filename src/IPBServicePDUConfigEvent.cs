@@ -88,20 +88,20 @@ namespace Vector.CANalyzer.ConfiguredObjects
             get { return this.mTechnology; }
         }
 
-        public IPBServicePDUConfigEvent(IPBServicePDUConfigEvent mConfigEvent)
+        public IPBServicePDUConfigEvent(IPBServicePDUConfigEvent other)
         {
-            mDir = mConfigEvent.mDir;
-            mNetworkName = mConfigEvent.mNetworkName;
-            mDbName = mConfigEvent.mDbName;
-            mPackageName = mConfigEvent.mPackageName;
-            mInterfaceName = mConfigEvent.mInterfaceName;
-            mMethodName = mConfigEvent.mMethodName;
-            mInstanceId = mConfigEvent.mInstanceId;
-            mMajorVersion = mConfigEvent.mMajorVersion;
-            mMethodDirection = mConfigEvent.mMethodDirection;
-            mMethodType = mConfigEvent.mMethodType;
-            mFieldType = mConfigEvent.mFieldType;
-            mTechnology = mConfigEvent.mTechnology;
+            mDir = other.mDir;
+            mNetworkName = other.mNetworkName;
+            mDbName = other.mDbName;
+            mPackageName = other.mPackageName;
+            mInterfaceName = other.mInterfaceName;
+            mMethodName = other.mMethodName;
+            mInstanceId = other.mInstanceId;
+            mMajorVersion = other.mMajorVersion;
+            mMethodDirection = other.mMethodDirection;
+            mMethodType = other.mMethodType;
+            mFieldType = other.mFieldType;
+            mTechnology = other.mTechnology;
         }
 
         /// <summary>

@@ -115,7 +115,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
         /// <summary>
         /// uint.MaxValue is used as the priority wildcard.
         /// </summary>
-        public static uint PriortyWildcard
+        public static uint PriorityWildcard
         {
             get { return uint.MaxValue; }
         }

@@ -256,7 +256,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                                                      NameShortenizationParams parameters, string additionalInfo, string prefix)
         {
             int charsToCut = maxCharsCut;
-            bool lastCutLengthCausedLet = true;
+            bool lastCutLengthFits = true;
             string shortenedName = originalName;
 
             for (int i = 2; ; i *= 2)
@@ -267,7 +267,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                 if (cutLength == 0)
                 {
                     // back to last shortening that fits
-                    if (!lastCutLengthCausedLet)
+                    if (!lastCutLengthFits)
                     {
                         charsToCut += 1;
                         shortenedName = ShortenName(originalName, shortenLeft, charsToCut);
@@ -276,7 +276,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                 }
 
                 // the shortened name fits - decrease charsToCut preventing it from going below zero
-                if (lastCutLengthCausedLet)
+                if (lastCutLengthFits)
                 {
                     charsToCut = (cutLength <= charsToCut) ? charsToCut - cutLength : 0;
                 }
@@ -288,7 +288,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
                 shortenedName = ShortenName(originalName, shortenLeft, charsToCut);
 
                 // check if the current shortened name fits
-                lastCutLengthCausedLet = NameFits(shortenedName, parameters, additionalInfo, prefix);
+                lastCutLengthFits = NameFits(shortenedName, parameters, additionalInfo, prefix);
             }
         }
         #endregion

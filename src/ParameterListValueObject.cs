@@ -75,7 +75,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             // Null when the list is unresolved as well as when it has no value table.
             get => mParamObject == null
                 ? null
-                : ParameterValueObjectBase.ConfigredValueTableFromParameterVT(mParamObject.ValueTable);
+                : ParameterValueObjectBase.ConfiguredValueTableFromParameterVT(mParamObject.ValueTable);
         }
 
         /// <summary>

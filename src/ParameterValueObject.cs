@@ -77,7 +77,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             // unresolved parameter alike.
             get => mParamObject == null
                 ? null
-                : ParameterValueObjectBase.ConfigredValueTableFromParameterVT(mParamObject.ValueTable);
+                : ParameterValueObjectBase.ConfiguredValueTableFromParameterVT(mParamObject.ValueTable);
         }
 
         /// <summary>

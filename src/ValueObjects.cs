@@ -1488,7 +1488,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
     /// The entries are sorted here because the list constructor of ValueTable keeps the list in the
     /// order given. A null table gives null, not an empty table.
     /// </summary>
-    public static Vector.CANalyzer.ConfiguredObjects.ValueObjects.IValueTable ConfigredValueTableFromParameterVT(Vector.ParameterServer.IValueTable paramVt)
+    public static Vector.CANalyzer.ConfiguredObjects.ValueObjects.IValueTable ConfiguredValueTableFromParameterVT(Vector.ParameterServer.IValueTable paramVt)
     {
       if ( paramVt != null )
       {

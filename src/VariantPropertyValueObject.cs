@@ -77,7 +77,7 @@ namespace Vector.CANalyzer.ConfiguredObjects
             // Null when no control variable is resolved.
             get => mVarPropObject == null
                 ? null
-                : ParameterValueObjectBase.ConfigredValueTableFromParameterVT(mVarPropObject.ValueTable);
+                : ParameterValueObjectBase.ConfiguredValueTableFromParameterVT(mVarPropObject.ValueTable);
         }
 
         /// <summary>
