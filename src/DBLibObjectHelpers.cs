@@ -19,7 +19,8 @@ namespace Vector.CANalyzer.ConfiguredObjects
         public delegate int FindUniqueObjectInDB<T>(ObjectQualifiers qualificationDepth, IDBNetwork dbNetwork, out T foundObject);
 
         /// <summary>
-        /// Upper bound for application channel numbers; nothing in these files reads it.
+        /// Upper bound for application channel numbers; the searches by channel try 1 up to, but not
+        /// including, this number.
         /// </summary>
         public static readonly ushort MAX_CHANNEL_NR = 32;
 
